@@ -1,0 +1,13 @@
+namespace LumitesterSC
+{
+    /// <summary>
+    /// Sets only the command id; this class adds no payload of its own.
+    /// </summary>
+    class PlanDataBReadingRequest : Command
+    {
+        public PlanDataBReadingRequest()
+        {
+            mCommand = (int)Consts.COMMAND_ID_TYPE.PLAN_DATA_B_READING_REQUEST;
+        }
+    }
+}
