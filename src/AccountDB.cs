@@ -111,7 +111,10 @@ namespace LumitesterSC
                     mConnection.ConnectionString = string.Empty;
                     mConnection.ConnectionString += "Data Source=" + filePath + ";";
                     mConnection.ConnectionString += "Version=" + mDatabaseVersion.ToString() + ";";
-                    mConnection.ConnectionString += "Password=" + mDatabasePassword + ";";
+                    if (!string.IsNullOrEmpty(mDatabasePassword))
+                    {
+                        mConnection.ConnectionString += "Password=" + mDatabasePassword + ";";
+                    }
 
                     //データベースに接続
                     mConnection.Open();

@@ -594,7 +594,7 @@ namespace LumitesterSC
                 {
                     var result = await CsvFileProcessor.ExecuteExportAsync(
                         fileNameFormat: "mes_data_csv_{0}",
-                        dataList: mDisplayMeasureDataList,
+                        records: mDisplayMeasureDataList,
                         mappingType: typeof(MeasurementDataMapping)
                     );
 

@@ -20,7 +20,7 @@ namespace LumitesterSC
     class ApiManager
     {
         private static ApiManager mApiManager = null;
-        private const string SERVER_URL = "https://api.example/lsc/r-api-sp-01";
+        private static readonly string SERVER_URL = System.Configuration.ConfigurationManager.AppSettings["CloudServerUrl"] ?? "https://api.example/lsc/r-api-sp-01";
         private const string API_KEY_NAME = "R-API-Key-01";
         private const string API_KEY = "YOUR_API_KEY";
 

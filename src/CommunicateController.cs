@@ -1401,7 +1401,7 @@ namespace LumitesterSC
             if (command == CommunicateCommand.NoProcess)
             {
                 bool isEnd = false;
-                StopTimeoutTimer();
+                mSendTimeoutTimer = TIMER_STOP;
                 switch (mTestCourseSeq)
                 {
                     case 1:
@@ -2162,7 +2162,7 @@ namespace LumitesterSC
 
         private uint Data4byteToUint(byte[] data)
         {
-            return (((uint)data[1] << 16) | ((uint)data[2] << 8) | data[3]) & 0xFFFFFF;
+            return ((uint)data[0] << 24) | ((uint)data[1] << 16) | ((uint)data[2] << 8) | data[3];
         }
 
         private float Data4byteToFloat(byte[] data)

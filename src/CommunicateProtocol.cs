@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO.Ports;
 using System.Linq;
 
@@ -52,6 +53,12 @@ namespace LumitesterSC
         public bool ConnectDeviceRequest(string deviceName)
         {
             bool result;
+            // A port named in the application settings is opened without searching the system.
+            string settingPortName = ConfigurationManager.AppSettings["SerialPortName"];
+            if (!string.IsNullOrEmpty(settingPortName))
+            {
+                return mCommunicateDevice.ConnectDeviceRequest(settingPortName);
+            }
             //接続可能なデバイスをシステムから確認（lumitester検索）
             mConnectableDeviceList = mCommunicateDevice.GetConnectableDevice();
 

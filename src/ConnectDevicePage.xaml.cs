@@ -1,5 +1,4 @@
 using System;
-using Lumitester.Properties;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -408,7 +408,10 @@ private static void CopyDirectory(string sourcePath, string destinationPath)
                     // mDatabaseVersion holds DATABASE_SQLITE_VERSION, so this is always
                     // "Version=3".
                     mConnection.ConnectionString = mConnection.ConnectionString + "Version=" + mDatabaseVersion.ToString() + ";";
-                    mConnection.ConnectionString = mConnection.ConnectionString + "Password=" + mDatabasePassword + ";";
+                    if (!string.IsNullOrEmpty(mDatabasePassword))
+                    {
+                        mConnection.ConnectionString = mConnection.ConnectionString + "Password=" + mDatabasePassword + ";";
+                    }
                     mConnection.ConnectionString += "Convert Zero Datetime=true";
                     // Open creates the database file when it is missing, so a brand-new user gets
                     // an empty file that CreateTable then fills.

@@ -1,9 +1,5 @@
 using LiveCharts;
 using LiveCharts.Wpf;
-using LumitesterSC.Controller;
-using LumitesterSC.DBManager;
-using LumitesterSC.Util;
-using LumitesterSC.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using LumitesterSC.Controller;
-using LumitesterSC.Util;
 using System;
 using System.Windows;
 using System.Windows.Controls;

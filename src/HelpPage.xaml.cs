@@ -165,7 +165,7 @@ namespace LumitesterSC
 					int loginUserSeq = mUserDBManager.GetLoginUserInformation().UserSeq;
 
 					// 個人向けの最終更新情報をリセット
-					List<String> resendTableList = mLastUpdateDBManager.getResendTableNameList();
+					string[] resendTableList = mLastUpdateDBManager.getResendTableNameList();
 					foreach (string tableName in resendTableList)
 					{
 						// ローカルデータベースに最終更新情報が存在している場合はリセット
@@ -188,7 +188,7 @@ namespace LumitesterSC
 						foreach (GroupUser groupUser in groupUserList)
 						{
 							int userSeq = groupUser.UserSeq;
-							List<String> groupUserResendTableList = mLastUpdateDBManager.getGroupUserResendTableNameList();
+							string[] groupUserResendTableList = mLastUpdateDBManager.getGroupUserResendTableNameList();
 							foreach (string tableName in groupUserResendTableList)
 							{
 								// ローカルデータベースに最終更新情報が存在している場合はリセット

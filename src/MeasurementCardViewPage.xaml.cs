@@ -328,7 +328,7 @@ namespace LumitesterSC
 
             // Get latest measurement data and set it to the target measurement point listagainst measurement points
             List<MeasurementPoint> measurePointList
-                            = mPointController.GetMeasurementPointDataList(mLoginUserSeq, searchMeasurePointList);
+                            = mPointController.GetMeasurementPointDataList(mLoginUserSeq, searchMeasurePointList, null);
 
             // Sort the list by new arrival order
             return mPointController.SortByMeasureDateDesc(measurePointList);

@@ -394,7 +394,7 @@ namespace LumitesterSC
                 string fileExtention = System.IO.Path.GetExtension(tmpData.Photo);
                 if (fileExtention.Equals(".jpg") || fileExtention.Equals(".jpeg"))
                 {
-                    UtilPhoto.SavePointIconPhotoToFolder(tmpData.UserSeq, (int)PHOTO_TYPE.PHOTO_POINT, tmpData.Photo,tmpData.PhotoValue);
+                    UtilPhoto.SavePointIconPhotoToFolder(tmpData.UserSeq, (int)UtilPhoto.NS_ENUM.MEASUREMENT_POINT, tmpData.Photo,tmpData.PhotoValue);
                 }
             }
 

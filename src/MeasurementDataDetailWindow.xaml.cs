@@ -1,12 +1,11 @@
 using CsvHelper.TypeConversion;
-using Reader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Lumitester.MeasurementDataController;
+using static LumitesterSC.MeasurementDataController;
 using static LumitesterSC.TagSettingsWindow;
 
 namespace LumitesterSC

@@ -16,14 +16,14 @@ namespace LumitesterSC
         /// </summary>
         public MeasurementDataMapping()
         {
-            Map(x => x.Point, shouldUseConstructorParameters: true).Index(0).Name(Common.GetResource(Common.MsgID.WD_NM_11)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Point.Normalize(NormalizationForm.FormC)));
-            Map(x => x.Set, shouldUseConstructorParameters: true).Index(1).Name(Common.GetResource(Common.MsgID.WD_NM_10)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Set.Normalize(NormalizationForm.FormC)));
+            Map(x => x.Point, useExistingMap: true).Index(0).Name(Common.GetResource(Common.MsgID.WD_NM_11)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Point.Normalize(NormalizationForm.FormC)));
+            Map(x => x.Set, useExistingMap: true).Index(1).Name(Common.GetResource(Common.MsgID.WD_NM_10)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Set.Normalize(NormalizationForm.FormC)));
             // RefValue1, RefValue2 and Value use CsvHelper's default conversion and skip the
             // special-character converter.
-            Map(x => x.RefValue1, shouldUseConstructorParameters: true).Index(2).Name(Common.GetResource(Common.MsgID.WD_NM_12));
-            Map(x => x.RefValue2, shouldUseConstructorParameters: true).Index(3).Name(Common.GetResource(Common.MsgID.WD_NM_13));
-            Map(x => x.Value, shouldUseConstructorParameters: true).Index(4).Name(Common.GetResource(Common.MsgID.WD_NM_16));
-            Map(x => x.Result, shouldUseConstructorParameters: true).Index(5).Name(Common.GetResource(Common.MsgID.WD_NM_15)).Convert(args => CsvSpecialCharacterConverter.Convert(UtilMeasurement.GetResultText(args.Value.Result).Normalize(NormalizationForm.FormC)));
+            Map(x => x.RefValue1, useExistingMap: true).Index(2).Name(Common.GetResource(Common.MsgID.WD_NM_12));
+            Map(x => x.RefValue2, useExistingMap: true).Index(3).Name(Common.GetResource(Common.MsgID.WD_NM_13));
+            Map(x => x.Value, useExistingMap: true).Index(4).Name(Common.GetResource(Common.MsgID.WD_NM_16));
+            Map(x => x.Result, useExistingMap: true).Index(5).Name(Common.GetResource(Common.MsgID.WD_NM_15)).Convert(args => CsvSpecialCharacterConverter.Convert(UtilMeasurement.GetResultText(args.Value.Result).Normalize(NormalizationForm.FormC)));
 
             // 測定結果:正常の内訳:判定オーバー
             Map().Index(6).Name(Common.GetResource(Common.MsgID.WD_NM_36)).Convert(args => CsvSpecialCharacterConverter.Convert(UtilMeasurement.GetRangeOverTextFromStateFlag((args.Value as MeasurementData).StateFlg).Normalize(NormalizationForm.FormC)));
@@ -36,7 +36,7 @@ namespace LumitesterSC
 
             // MeasureDate goes through ConvertToLocalTimeFromUtcTime and is written in the
             // FORMAT_YYYYMMDDHHMMSS layout.
-            Map(x => x.MeasureDate, shouldUseConstructorParameters: true).Index(9).Name(Common.GetResource(Common.MsgID.WD_NM_17)).Convert(args => CsvSpecialCharacterConverter.Convert(UtilDate.ConvertToLocalTimeFromUtcTime(args.Value.MeasureDate, UtilDate.FORMAT_YYYYMMDDHHMMSS).Normalize(NormalizationForm.FormC)));
+            Map(x => x.MeasureDate, useExistingMap: true).Index(9).Name(Common.GetResource(Common.MsgID.WD_NM_17)).Convert(args => CsvSpecialCharacterConverter.Convert(UtilDate.ConvertToLocalTimeFromUtcTime(args.Value.MeasureDate, UtilDate.FORMAT_YYYYMMDDHHMMSS).Normalize(NormalizationForm.FormC)));
 
             // Columns mapped with Map() have no member, so the value comes from the whole row in
             // args.Value.
@@ -90,14 +90,14 @@ namespace LumitesterSC
                 }
                 return CsvSpecialCharacterConverter.Convert(result.Normalize(NormalizationForm.FormC));
             });
-            Map(x => x.Measurer, shouldUseConstructorParameters: true).Index(14).Name(Common.GetResource(Common.MsgID.WD_NM_43));
+            Map(x => x.Measurer, useExistingMap: true).Index(14).Name(Common.GetResource(Common.MsgID.WD_NM_43));
             // 測定者IDは、測定者SEQから取得
             var controller = new AnalysisController();
             // A single controller is created with the mapping and shared by every row's
             // UserSeq-to-user-ID lookup.
             Map().Index(15).Name(Common.GetResource(Common.MsgID.WD_NM_07)).Convert(args => CsvSpecialCharacterConverter.Convert(controller.GetMeasureDataUserID((args.Value as MeasurementData).UserSeq).Normalize(NormalizationForm.FormC)));
 
-            Map(x => x.Biko, shouldUseConstructorParameters: true).Index(16).Name(Common.GetResource(Common.MsgID.WD_NM_29)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Biko.Normalize(NormalizationForm.FormC)));
+            Map(x => x.Biko, useExistingMap: true).Index(16).Name(Common.GetResource(Common.MsgID.WD_NM_29)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Biko.Normalize(NormalizationForm.FormC)));
         }
     }
 }

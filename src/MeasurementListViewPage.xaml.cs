@@ -211,7 +211,7 @@ namespace LumitesterSC
 
             // 測定点の情報
             MeasurementData latestData = mViewModel.DataSource[selectedIndex].Data;
-            IList<string> chartSource = mViewModel.DataSource[selectedIndex].ChartSource;
+            double[] chartSource = mViewModel.DataSource[selectedIndex].ChartSource;
 
             // 測定点が空、未測定
             if (latestData == null)

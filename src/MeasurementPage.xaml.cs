@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LiveCharts;
-using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using System.Windows.Navigation;
 

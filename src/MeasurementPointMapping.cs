@@ -12,10 +12,10 @@ namespace LumitesterSC
     {
         public MeasurementPointMapping()
         {
-            Map(x => x.Set, shouldUseConstructorParameters: true).Index(0).Name(Common.GetResource(Common.MsgID.WD_NM_10)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Set.Normalize(NormalizationForm.FormC)));
-            Map(x => x.Point, shouldUseConstructorParameters: true).Index(1).Name(Common.GetResource(Common.MsgID.WD_NM_11)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Point.Normalize(NormalizationForm.FormC)));
-            Map(x => x.RefValue1, shouldUseConstructorParameters: true).Index(2).Name(Common.GetResource(Common.MsgID.WD_NM_12));
-            Map(x => x.RefValue2, shouldUseConstructorParameters: true).Index(3).Name(Common.GetResource(Common.MsgID.WD_NM_13));
+            Map(x => x.Set, useExistingMap: true).Index(0).Name(Common.GetResource(Common.MsgID.WD_NM_10)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Set.Normalize(NormalizationForm.FormC)));
+            Map(x => x.Point, useExistingMap: true).Index(1).Name(Common.GetResource(Common.MsgID.WD_NM_11)).Convert(args => CsvSpecialCharacterConverter.Convert(args.Value.Point.Normalize(NormalizationForm.FormC)));
+            Map(x => x.RefValue1, useExistingMap: true).Index(2).Name(Common.GetResource(Common.MsgID.WD_NM_12));
+            Map(x => x.RefValue2, useExistingMap: true).Index(3).Name(Common.GetResource(Common.MsgID.WD_NM_13));
 
         }
     }

@@ -16,7 +16,6 @@ using CsvHelper;
 using System.Security.Policy;
 using LiveCharts;
 using LiveCharts.Wpf;
-using LiveCharts.Defaults;
 
 
 namespace LumitesterSC

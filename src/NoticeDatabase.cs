@@ -1,4 +1,3 @@
-using LumitesterSC.Database.ColumnInfoClass;
 using System.Collections.Generic;
 using System.Linq;
 

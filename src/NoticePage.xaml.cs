@@ -1,13 +1,9 @@
-using LumitesterSC.Controller;
-using LumitesterSC.DBManager;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
-using LumitesterSC.ViewModel;
-using LumitesterSC.Util;
 using System.Diagnostics;
 using System.Windows.Media;
 namespace LumitesterSC

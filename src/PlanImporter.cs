@@ -8,14 +8,11 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Microsoft.Win32;
-using LumitesterSC.ViewModel;
-using static LumitesterSC.ViewModel.RootViewModel;
 using System.IO.Compression;
 using System.Drawing;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 
-using LumitesterSC.CameraController;
 
 
 namespace LumitesterSC
@@ -195,7 +192,7 @@ namespace LumitesterSC
         /// Only points are saved here. Plans are saved later in OnDatabaseSynchronizeFinished.
         /// Returns (false, message) when a limit is exceeded or the point save fails.
         /// </summary>
-        public (bool result, string message) ExecuteStore(IEnumerable<object> records)
+        public (bool, string) ExecuteStore(IEnumerable<object> records)
         {
             bool result = false;
             string message = string.Empty;
@@ -501,7 +498,7 @@ namespace LumitesterSC
                 List<MeasurementPoint> allPointList = [];
                 foreach (string setName in setNamList)
                 {
-                    var pointList = mController.GetMeasurePointList(mUserSeq, setName);
+                    var pointList = mController.GetMeasurePointList(mUserSeq, setName, null);
                     allPointList.AddRange(pointList);
                 }
 

@@ -7,13 +7,10 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Documents;
 using Microsoft.Win32;
-using LumitesterSC.ViewModel;
-using static LumitesterSC.ViewModel.RootViewModel;
 using System.IO.Compression;
 using System.Drawing;
 using System.Security.Cryptography;
 
-using LumitesterSC.CameraController;
 
 
 namespace LumitesterSC
@@ -117,7 +114,7 @@ namespace LumitesterSC
             {
                 foreach (var setName in setNamList)
                 {
-                    var setPointList = mController.GetMeasurePointList(mUserSeq, setName);
+                    var setPointList = mController.GetMeasurePointList(mUserSeq, setName, null);
 
                     foreach (var point in setPointList)
                     {

@@ -1,5 +1,3 @@
-using LiveCharts.Wpf.Points;
-using LumitesterSC.CustomClass;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

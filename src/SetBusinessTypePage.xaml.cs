@@ -1,4 +1,3 @@
-using LumitesterSC.CommonV2;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -867,7 +867,7 @@ namespace LumitesterSC
                 foreach (var setName in this.mSetList)
                 {
                     // DBから取ってきた、ユーザーの指定ポイントを設定する。
-                    List<MeasurementPoint> pointList = this.mController.GetMeasurePointList(this.mUserSeq, setName);
+                    List<MeasurementPoint> pointList = this.mController.GetMeasurePointList(this.mUserSeq, setName, null);
                     this.mAllPointList.Add(setName, pointList);
                 }
             }

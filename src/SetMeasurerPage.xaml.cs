@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LumitesterSC;
-using LumitesterSC.Menu.Measurer;
 using System.Threading.Tasks;
 
 namespace LumitesterSC

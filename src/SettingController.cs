@@ -1,8 +1,6 @@
-using CommunicateController;
+using static LumitesterSC.CommunicateController;
 using CsvHelper;
 using CsvHelper.Configuration;
-using LumitesterSC.ApiManagers;
-using LumitesterSC.ViewModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -17,11 +15,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Resources;
-using UploadManagerNameSpace;
-using UploadParamManagerNamespace;
 using ZXing;
 using ZXing.QrCode;
-using APIDefinitioning = LumitesterSC.ApiManagers.APIDefinitioning;
 
 namespace LumitesterSC
 {
@@ -35,7 +30,7 @@ namespace LumitesterSC
         private ApiManager mApiManager;
         private UserInformation mUserInfo;
         private static SettingController mSettingController;
-        private CommunicateController.CommunicateController mCommunicateController;
+        private CommunicateController mCommunicateController;
 
         public interface SettingControllerCallback
         {
@@ -162,7 +157,7 @@ namespace LumitesterSC
         /// </summary>
         public SettingController()
         {
-            mCommunicateController = CommunicateController.CommunicateController.SharedManager();
+            mCommunicateController = CommunicateController.SharedManager();
             mCommunicateController.communicateControllerDelegate = this;
             mDeviceSetting = new DeviceSetting();
             mUserDBManager = new UserInformationDatabaseManager();
@@ -614,7 +609,7 @@ namespace LumitesterSC
         {
             if (Common.ShowInformationWithOption(Common.GetResource("WD_CHK_07")))
             {
-                mCommunicateController = CommunicateController.CommunicateController.SharedManager();
+                mCommunicateController = CommunicateController.SharedManager();
                 mCommunicateController.communicateControllerDelegate = this;
                 this.mUpdateSeq = 1;
                 this.FwUpdateSeq();

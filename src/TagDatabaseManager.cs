@@ -230,7 +230,7 @@ namespace LumitesterSC
                     UserInformation userInfo = mUserDBManager.GetLoginUserInformation();
                     // Written only after a successful commit. It uses the newest stamp from the
                     // loop, with the login user for both user arguments.
-                    return mLastUpdateManager.SaveLastUpdate(userInfo.UserSeq, userInfo.UserSeq, mLastUpdateManager.SERVER_TABLE_TAG, lastUpdateString);               }
+                    return mLastUpdateManager.SaveLastUpdate(userInfo.UserSeq, userInfo.UserSeq, mLastUpdateManager.SERVER_TABLE_TAG, lastUpdateString, "");               }
                 else
                 {
                     return false;

@@ -217,11 +217,11 @@ namespace LumitesterSC
         protected override void ConfigureValidationRules()
         {
             ValidationRules[0] = new BaseValidationRule(
-                index: 0,
+                columnIndex: 0,
                 headerName: ExpectedHeaders[0],   // 名称
-                isRequire: true,   // 必須
-                isAsciiPrint: true,
-                maximumLength: 20);  // 最大文字数
+                isRequired: true,   // 必須
+                checkInvalidChars: true,
+                maxLength: 20);  // 最大文字数
         }
 
 

@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using LiveCharts;
-using LiveCharts.Configurations;
-using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 
 namespace LumitesterSC

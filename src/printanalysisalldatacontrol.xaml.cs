@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using Lumitester.Properties;
 using System.Windows;
 
 namespace LumitesterSC
