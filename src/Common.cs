@@ -300,7 +300,7 @@ namespace LumitesterSC
         /// <summary>
         /// The nearest element of type T above the child, or null.
         /// </summary>
-        public static T FindAncestor<T>(DependencyObject child) where T : DependencyObject
+        public static T FindAncestor<T>(DependencyObject child) where T : class
         {
             DependencyObject parent = GetParent(child);
             while (parent != null && !(parent is T))
@@ -313,7 +313,7 @@ namespace LumitesterSC
         /// <summary>
         /// The first element of type T below the parent, or null.
         /// </summary>
-        public static T FindChildren<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindChildren<T>(DependencyObject parent) where T : class
         {
             if (parent == null)
             {

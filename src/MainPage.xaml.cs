@@ -19,6 +19,10 @@ namespace LumitesterSC
         /// Common.MainUriList.
         /// </summary>
         private enum mainMenu { Measurement, Analysis, DataList, Measurer, Group, PlanSetting, Setting, Help, Notice }
+        /// <summary>
+        /// Menu indexes other pages use, in mainMenu order.
+        /// </summary>
+        public enum MENU_ID { MENU_MEASUREMENT = (int)mainMenu.Measurement }
 
         private const string MEASUREMENT    = "MeasurementPage";    //測定ページ
         private const string NOTICE         = "NoticePage";         //お知らせ確認ページ
@@ -222,7 +226,7 @@ namespace LumitesterSC
                     return;
                 }
 
-                PlanSettingPage planSettingPage = this.mNavigationService.Content as PlanSettingPage;
+                TestCoursePage planSettingPage = this.mNavigationService.Content as TestCoursePage;
                 if (planSettingPage != null) {
                     // Unsaved plan settings are confirmed only when leaving for another menu.
                     // Clicking PlanSetting again does not ask.

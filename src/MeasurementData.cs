@@ -9,6 +9,27 @@ namespace LumitesterSC
     [Serializable]
     public class MeasurementData
     {
+        /// <summary>
+        /// Judgement of a result; the values are the codes that Result holds ("0", "1", "2").
+        /// </summary>
+        public enum RESULT { PASS = 0, FAIL = 1, CAUTION = 2 }
+
+        /// <summary>
+        /// Bits of StateFlag2 that tell how the result was measured: bit 0x04 is a plan (test
+        /// course) measurement, either of the low two bits a regular one, none of them a normal one.
+        /// </summary>
+        [Flags]
+        public enum MeasurementDataStateFlag2 { REGULAR_TYPE = 0x03, PLAN_TYPE = 0x04 }
+
+        /// <summary>
+        /// Values of MeasureMode.
+        /// </summary>
+        public static class MeasurementDataMeasureMode
+        {
+            /// <summary>A measurement taken in this program, the value MeasuringPage stores.</summary>
+            public const int MCMEASURE_MODE_NORMAL = 1;
+        }
+
         public int RowID
         {
             get

@@ -9,6 +9,11 @@ namespace LumitesterSC
     public class MeasurementPoint
     {
         /// <summary>
+        /// Judgement of a result; the values are the result codes ("0", "1", "2").
+        /// </summary>
+        public enum RESULT { PASS = 0, FAIL = 1, CAUTION = 2 }
+
+        /// <summary>
         /// Point group data. Equals and GetHashCode work on field values; LatestMeasurementData and
         /// MeasurementDataList take part in neither.
         /// </summary>

@@ -10,6 +10,33 @@ namespace LumitesterSC
     /// </summary>
     public partial class MeasurementWindow : Window, MeasurementDataController.MeasurementDataControllerDelegate
     {
+        /// <summary>
+        /// Steps of the measurement flow counted from 1; each value is the
+        /// MeasurementWindowManager.DisplayPage that OnNavigateToNextPage opens for it.
+        /// </summary>
+        public enum PAGE_NUMBER
+        {
+            PAGE_NUMBER_2 = (int)MeasurementWindowManager.DisplayPage.MeasureGuidancePage,
+            PAGE_NUMBER_3 = (int)MeasurementWindowManager.DisplayPage.MeasurePage
+        }
+
+        /// <summary>
+        /// The page OnNavigateToNextPage opens once the device has started measuring.
+        /// </summary>
+        public enum MeasurementStep
+        {
+            MEASURING = (int)MeasurementWindowManager.DisplayPage.MeasureReplayPage
+        }
+
+        /// <summary>
+        /// Pages given to OnNavigateToNextPage as plain int.
+        /// </summary>
+        public static class MEASUREMENT_MODE_ENUM
+        {
+            /// <summary>After the guidance: the page that checks the parts and starts measuring.</summary>
+            public const int PARTS_COMFIRM = (int)MeasurementWindowManager.DisplayPage.MeasurePage;
+        }
+
         MeasurementPoint mPoint;
         int mDisplayPage;
         bool mIsReMeasure;

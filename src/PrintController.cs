@@ -134,8 +134,10 @@ namespace LumitesterSC
 
         private void ShowWindow(FixedDocument fixedDocument)
         {
-            PrintWindow printWindow = new PrintWindow();
-            printWindow.documentViewer.Document = fixedDocument;
+            // PrintPreviewWindow cannot show a given document: each of its constructors builds its
+            // own on Loaded and replaces the viewer's. A plain window holds the viewer instead.
+            Window printWindow = new Window() { Content = new DocumentViewer() { Document = fixedDocument } };
+            printWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             // Errors from the preview dialog are logged and not rethrown.
             try
             {

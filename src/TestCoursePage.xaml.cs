@@ -574,5 +574,16 @@ namespace LumitesterSC
                 listViewPlanSetting.Visibility = Visibility.Visible;
             }
         }
+
+        /// <summary>
+        /// ページから離れてよいか確認する。
+        /// The page holds no unsaved changes: edits are made in the modal EditTestCourseWindow,
+        /// which saves or drops them before it closes, so leaving is always allowed.
+        /// </summary>
+        /// <returns>True</returns>
+        public bool ConfirmDiscardChanges()
+        {
+            return true;
+        }
     }
 }

@@ -5731,6 +5731,12 @@ namespace LumitesterSC.Properties {
             }
         }
         
+        public static string WD_NM_76 {
+            get {
+                return ResourceManager.GetString("WD_NM_76", resourceCulture);
+            }
+        }
+        
         public static string WD_NOTIFY_01 {
             get {
                 return ResourceManager.GetString("WD_NOTIFY_01", resourceCulture);

@@ -145,6 +145,10 @@ namespace LiveCharts.Wpf
         public double RowPadding { get; set; }
     }
 
+    public class StackedRowSeries : Series
+    {
+    }
+
     public class PieSeries : Series
     {
         public double PushOut { get; set; }
