@@ -718,7 +718,7 @@ namespace LumitesterSC
         String GetSerialNoCondition(AnalysisSearchCondition condition)
         {
             String serialNoCondition = null;
-            if (!String.IsNullOrEmpty(condition.Measurer) && condition.SerialNo != Common.GetResource("WD_NM_14"))
+            if (condition.SerialNo != null && condition.SerialNo != Common.GetResource("WD_NM_14"))
             {
                 serialNoCondition = SearchCondition.Equal("serial_no", condition.SerialNo);
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -20,9 +21,10 @@ namespace LumitesterSC
 		private const int RESULT_NUM = 3;
 
 		/// <summary>
-		/// Rates are fractions; labels show whole percent, so 0.456 becomes "46%".
+		/// Rates are fractions that GroupAnalysisController has already rounded up by 0.005; labels
+		/// show the whole percent below, so 0.456 + 0.005 becomes "46%".
 		/// </summary>
-		private const string LABEL_FORMAT = "{0:0%}";
+		private const string LABEL_FORMAT = "{0}%";
 
 		/// <summary>
 		/// Series titles, in the order of the rates.
@@ -55,7 +57,7 @@ namespace LumitesterSC
 				rowSeries.Foreground = UtilColor.GetRowChartValueColor();
 				rowSeries.FontFamily = new System.Windows.Media.FontFamily("MeiryoUI");
 				// A rate of 0 has no visible segment, so it gets no label.
-				rowSeries.LabelPoint = point => point.X > 0 ? string.Format(LABEL_FORMAT, point.X) : "";
+				rowSeries.LabelPoint = point => point.X > 0 ? string.Format(LABEL_FORMAT, Math.Floor(point.X * 100)) : "";
 
 				collection.Add(rowSeries);
 			}
