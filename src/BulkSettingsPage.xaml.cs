@@ -44,6 +44,7 @@ namespace LumitesterSC
 			mBulkSettingsController = new BulkSettingsController();
 			mBulkSettingsController.Delegate = this;
 			this.mUserSeq = AppPreferences.GetLoginUserSeq();
+			mViewModel.UserSeq = this.mUserSeq;
 		}
 
 

@@ -196,6 +196,7 @@ namespace LumitesterSC
         {
             bool result = false;
             string message = string.Empty;
+            mIsAddMeasurementPoint = false;
 
             List<PlanExportRow> exportRows = [];
             List<TestCourse> planList = [];
@@ -309,7 +310,7 @@ namespace LumitesterSC
             {
                 var setNamList = mMeasurementPointController.GetSetNameList(UserSeq);
                 var pointList = mMeasurementPointController.GetMeasurementPointListAll(UserSeq);
-                int addPoint = 0;
+                int addPoint = addPointList.Count;
                 int addSet = 0;
 
                 // Sets of the new points that are not in setNamList count as new sets.

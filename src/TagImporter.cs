@@ -212,7 +212,8 @@ namespace LumitesterSC
         }
 
         /// <summary>
-        /// Tag name is required, printable ASCII only, 20 characters at most.
+        /// Tag name is required, without the characters ImportValidator.HasInvalidChars rejects, 20
+        /// characters at most.
         /// </summary>
         protected override void ConfigureValidationRules()
         {

@@ -199,7 +199,8 @@ namespace LumitesterSC
         }
 
         /// <summary>
-        /// Tester name is required, printable ASCII only, 18 characters at most.
+        /// Tester name is required, without the characters ImportValidator.HasInvalidChars rejects,
+        /// 18 characters at most.
         /// </summary>
         protected override void ConfigureValidationRules()
         {

@@ -47,7 +47,7 @@ namespace LumitesterSC
                 if (_userSeq != value)
                 {
                     _userSeq = value;
-                    NotifyPropertyChanged(nameof(_userSeq));
+                    NotifyPropertyChanged(nameof(UserSeq));
 
                     // Creates new importer and exporter instances so they receive the new value.
                     UpdateCategoryState();

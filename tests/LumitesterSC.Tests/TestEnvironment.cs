@@ -15,8 +15,11 @@ namespace LumitesterSC.Tests
         [ModuleInitializer]
         internal static void Initialize()
         {
-            Directory.CreateDirectory(DataFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            // The program joins its folders with backslashes, which name single entries beside the
+            // data folder on Linux: one level down keeps them inside DataFolder.
+            string localData = Path.Combine(DataFolder, "local");
+            Directory.CreateDirectory(localData);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", localData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataFolder);
         }
     }
