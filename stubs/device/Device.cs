@@ -91,6 +91,13 @@ namespace DeviceStub
         int mPastIndex;
         Result mMeasuring;
         byte[] mLastSent;
+        int mReceivedCount, mSentCount;
+
+        /// <summary>
+        /// Faults to show: NACK the first NackFirst frames received; send frame number BadCrc with
+        /// a wrong CRC; after SilentAfter frames received (-1: never), answer nothing.
+        /// </summary>
+        public int NackFirst, BadCrc, SilentAfter = -1;
 
         public Device(Pty pty, int seedResults, float? fixedValue)
         {
@@ -109,7 +116,20 @@ namespace DeviceStub
         {
             while (true)
             {
-                if (!Frame.Read(mPty, out int command, out byte[] payload))
+                bool read = Frame.Read(mPty, out int command, out byte[] payload);
+                mReceivedCount++;
+                if (SilentAfter >= 0 && mReceivedCount > SilentAfter)
+                {
+                    Log($"recv {command:X4}, not answered");
+                    continue;
+                }
+                if (mReceivedCount <= NackFirst)
+                {
+                    Log($"recv {command:X4}, refused");
+                    Send(Nack);
+                    continue;
+                }
+                if (!read)
                 {
                     Log("recv bad frame");
                     mErrorHistory.Add(Entry(1));
@@ -493,6 +513,14 @@ namespace DeviceStub
         {
             Log($"send {command:X4} [{Convert.ToHexString(payload)}]");
             mLastSent = Frame.Build(command, payload);
+            if (++mSentCount == BadCrc)
+            {
+                Log("with a wrong CRC");
+                var bad = (byte[])mLastSent.Clone();
+                bad[^1] ^= 0xFF;
+                Write(bad);
+                return;
+            }
             Write(mLastSent);
         }
 
