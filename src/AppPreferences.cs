@@ -57,8 +57,7 @@ namespace LumitesterSC
         {
             try
             {
-                // If reading fails, this returns Common.NO_USER, and IsGuestUser then reports
-                // false.
+                // If reading fails, this returns Common.NO_USER.
                 return NSUserDefaults.StandardUserDefaults().GetInt(KEY_LOGIN_USER_SEQ);
             }
             catch (Exception e)

@@ -16,10 +16,14 @@ namespace LumitesterSC
     /// </summary>
     public static class Common
     {
-        /// <summary>The login user number saved when nobody is logged in; folder 0 holds the template database.</summary>
+        /// <summary>The login user number saved when nobody is logged in.</summary>
         public const int NO_USER = 0;
-        /// <summary>The user number of the offline (guest) user, one that the cloud never hands out.</summary>
-        public const int GUEST_USER = 999999999;
+        /// <summary>
+        /// The user number of the offline (guest) user, one that the cloud never hands out: the
+        /// guest's row is written with user_seq 0 and folder 0 holds its database, which the cloud
+        /// enablement backs up and moves to the new account's folder.
+        /// </summary>
+        public const int GUEST_USER = 0;
 
         /// <summary>Every tag starts with this mark; a record's tags are stored back to back.</summary>
         public const string PREFIX_TAG = "#";
