@@ -59,7 +59,7 @@ namespace LumitesterSC
                 return (short)CommunicateCommand.SigNatureError;
             }
 
-            int length = (data[1] << 8) | data[2];
+            int length = Common.GetResponseLength(data);
             if (length + 3 != data.Length)
             {
                 return -2;

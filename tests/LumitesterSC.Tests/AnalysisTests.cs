@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using CsvHelper;
-using CsvHelper.Configuration;
 using Xunit;
 
 namespace LumitesterSC.Tests
@@ -19,20 +18,6 @@ namespace LumitesterSC.Tests
     public class AnalysisTests
     {
         private static readonly string ALL = Common.GetResource("WD_NM_14");
-
-        private static void LogInLocalUser(int userSeq, string userId)
-        {
-            if (Database.ExistDBFolder(userSeq))
-            {
-                AppPreferences.SaveLoginUserSeq(userSeq);
-                Assert.True(Database.ChangeUser(userSeq));
-            }
-            else
-            {
-                var user = new UserInformation { UserSeq = userSeq, UserID = userId, MailAddress = userId + "@example.com" };
-                Assert.Equal(0, new UserInformationDatabaseManager().LocalRegisterUser(user));
-            }
-        }
 
         private static MeasurementData Save(int userSeq, MeasurementData data)
         {
@@ -62,17 +47,10 @@ namespace LumitesterSC.Tests
         private static async Task<List<string[]>> ExportAndRead(IEnumerable<object> records, Type mappingType)
         {
             string filePath = Path.Combine(TestEnvironment.DataFolder, Guid.NewGuid().ToString("N") + ".csv");
-            Encoding enc = new UTF8Encoding(true);
-            var config = new CsvConfiguration(CultureInfo.InvariantCulture) { Encoding = enc };
-            using (var writer = new StreamWriter(filePath, false, enc))
-            using (var csv = new CsvWriter(writer, config, false))
-            {
-                csv.Context.RegisterClassMap(mappingType);
-                await csv.WriteRecordsAsync(records);
-            }
+            await ProgramSteps.WriteCsvAsync(filePath, records, mappingType);
 
             var rows = new List<string[]>();
-            using (var parser = new CsvParser(new StreamReader(filePath, enc), CultureInfo.InvariantCulture))
+            using (var parser = new CsvParser(new StreamReader(filePath, new UTF8Encoding(true)), CultureInfo.InvariantCulture))
             {
                 while (parser.Read())
                 {
@@ -86,7 +64,7 @@ namespace LumitesterSC.Tests
         public void GraphCountsRatesAndRowChartOfTheNewestDay()
         {
             const int seq = 7411;
-            LogInLocalUser(seq, "analyst");
+            ProgramSteps.LogInLocalUser(seq, "analyst");
             // Newest day: 3 pass, 1 caution, 2 fail; A is the newest reading.
             Save(seq, new MeasurementData { Point = "B", Value = 100, Result = "0", MeasureDate = "2025-06-10 10:00:00.000" });
             Save(seq, new MeasurementData { Point = "C", Value = 200, Result = "0", MeasureDate = "2025-06-10 10:05:00.000" });
@@ -132,7 +110,7 @@ namespace LumitesterSC.Tests
         public void EachConditionFieldNarrowsTheRows()
         {
             const int seq = 7412;
-            LogInLocalUser(seq, "narrower");
+            ProgramSteps.LogInLocalUser(seq, "narrower");
             SaveConditionData(seq);
             var controller = new AnalysisController();
             Func<Action<AnalysisSearchCondition>, float[]> values = edit =>
@@ -171,7 +149,7 @@ namespace LumitesterSC.Tests
         public void TagConditionKeepsAllOrAnyOfTheTagsAndDropsExcludedOnes()
         {
             const int seq = 7413;
-            LogInLocalUser(seq, "tagger");
+            ProgramSteps.LogInLocalUser(seq, "tagger");
             Save(seq, new MeasurementData { Point = "P", Value = 1, Result = "0", SubInformation = "#red#blue", MeasureDate = "2025-07-02 09:00:00.000" });
             Save(seq, new MeasurementData { Point = "P", Value = 2, Result = "0", SubInformation = "#red", MeasureDate = "2025-07-02 09:10:00.000" });
             Save(seq, new MeasurementData { Point = "P", Value = 3, Result = "0", SubInformation = "#green", MeasureDate = "2025-07-02 09:20:00.000" });
@@ -198,7 +176,7 @@ namespace LumitesterSC.Tests
         public void GroupAnalysisRatesEachMembersRowsInThePeriod()
         {
             const int seq = 7447, memberSeq = 7448;
-            LogInLocalUser(seq, "leader");
+            ProgramSteps.LogInLocalUser(seq, "leader");
             var groupManager = new GroupUserDatabaseManager();
             groupManager.AddGroupUser(new GroupUser { LoginUserSeq = seq, UserSeq = seq, AuthorityKbn = 1, UserName = "leader" });
             groupManager.AddGroupUser(new GroupUser { LoginUserSeq = seq, UserSeq = memberSeq, AuthorityKbn = 0, UserName = "member" });
@@ -231,7 +209,7 @@ namespace LumitesterSC.Tests
         public async Task PointCsvHoldsTheShownPointsUnderTheirHeaders()
         {
             const int seq = 7436;
-            LogInLocalUser(seq, "pointer");
+            ProgramSteps.LogInLocalUser(seq, "pointer");
             var pointManager = new MeasurementPointDatabaseManager();
             MeasurementPoint knife = pointManager.AddMeasurementPoint(new MeasurementPoint { UserSeq = seq, Set = "Kitchen", Point = "Knife, large", RefValue1 = 200, RefValue2 = 400 });
             pointManager.AddMeasurementPoint(new MeasurementPoint { UserSeq = seq, Set = "Toilet", Point = "Seat", RefValue1 = 150, RefValue2 = 450 });
@@ -253,7 +231,7 @@ namespace LumitesterSC.Tests
         public async Task DataCsvHoldsTheConditionRowsWithTheirTexts()
         {
             const int seq = 7445;
-            LogInLocalUser(seq, "exporter");
+            ProgramSteps.LogInLocalUser(seq, "exporter");
             Save(seq, new MeasurementData { Set = "Toilet", Point = "Seat", Value = 50, Result = "0", StateFlag2 = 0x01, MeasureDate = "2025-08-01 09:00:00.000" });
             Save(seq, new MeasurementData
             {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using CsvHelper;
-using CsvHelper.Configuration;
 using Xunit;
 
 namespace LumitesterSC.Tests
@@ -29,17 +28,7 @@ namespace LumitesterSC.Tests
 
         private static void LogInLocalUser(int userSeq)
         {
-            var manager = new UserInformationDatabaseManager();
-            var user = new UserInformation { UserSeq = userSeq, UserID = "owner" + userSeq, MailAddress = "owner" + userSeq + "@example.com" };
-            if (Database.ExistDBFolder(userSeq))
-            {
-                AppPreferences.SaveLoginUserSeq(userSeq);
-                Assert.True(Database.ChangeUser(userSeq));
-            }
-            else
-            {
-                Assert.Equal(0, manager.LocalRegisterUser(user));
-            }
+            ProgramSteps.LogInLocalUser(userSeq, "owner" + userSeq);
         }
 
         /// <summary>
@@ -62,13 +51,7 @@ namespace LumitesterSC.Tests
             VMBlukSettings viewModel = SelectCategory(category);
             IEnumerable<object> records = await viewModel.CurrentExporter.FetchDataForCsvAsync();
             string filePath = Path.Combine(Folder(folderName), string.Format(viewModel.DefaultExportFileName, UtilDate.GetGregorianLocalNowString(UtilDate.FORMAT_YYYYMMDDHHMMSS_WITHOUT_HYPHEN)) + ".csv");
-            Encoding enc = new UTF8Encoding(true);
-            using (var writer = new StreamWriter(filePath, false, enc))
-            using (var csv = new CsvWriter(writer, new CsvConfiguration(CultureInfo.InvariantCulture) { Encoding = enc }, false))
-            {
-                csv.Context.RegisterClassMap(viewModel.CurrentExporter.MappingType);
-                await csv.WriteRecordsAsync(records);
-            }
+            await ProgramSteps.WriteCsvAsync(filePath, records, viewModel.CurrentExporter.MappingType);
             return filePath;
         }
 

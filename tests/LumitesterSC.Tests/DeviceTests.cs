@@ -29,16 +29,7 @@ namespace LumitesterSC.Tests
 
         public DeviceTests()
         {
-            var manager = new UserInformationDatabaseManager();
-            if (Database.ExistDBFolder(USER_SEQ))
-            {
-                AppPreferences.SaveLoginUserSeq(USER_SEQ);
-                Assert.True(Database.ChangeUser(USER_SEQ));
-            }
-            else
-            {
-                Assert.Equal(0, manager.LocalRegisterUser(new UserInformation { UserSeq = USER_SEQ, UserID = "device", MailAddress = "device@example.com" }));
-            }
+            ProgramSteps.LogInLocalUser(USER_SEQ, "device");
         }
 
         [Fact]

@@ -14,17 +14,7 @@ namespace LumitesterSC.Tests
 
         private static void LogInLocalUser()
         {
-            var manager = new UserInformationDatabaseManager();
-            var user = new UserInformation { UserSeq = USER_SEQ, UserID = "owner", MailAddress = "owner@example.com" };
-            if (Database.ExistDBFolder(USER_SEQ))
-            {
-                AppPreferences.SaveLoginUserSeq(USER_SEQ);
-                Assert.True(Database.ChangeUser(USER_SEQ));
-            }
-            else
-            {
-                Assert.Equal(0, manager.LocalRegisterUser(user));
-            }
+            ProgramSteps.LogInLocalUser(USER_SEQ, "owner");
         }
 
         [Fact]
