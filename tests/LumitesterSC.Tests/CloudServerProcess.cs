@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -40,7 +39,7 @@ namespace LumitesterSC.Tests
         {
             try
             {
-                string dll = FindServerDll();
+                string dll = ProgramSteps.StandInDll("cloud-server", "CloudServer");
                 var start = new ProcessStartInfo("dotnet")
                 {
                     RedirectStandardOutput = true,
@@ -72,11 +71,7 @@ namespace LumitesterSC.Tests
                 }
                 new Thread(ReadOutput) { IsBackground = true }.Start();
 
-                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                config.AppSettings.Settings.Remove(URL_KEY);
-                config.AppSettings.Settings.Add(URL_KEY, Url + "/lsc/r-api-sp-01");
-                config.Save(ConfigurationSaveMode.Modified);
-                ConfigurationManager.RefreshSection("appSettings");
+                ProgramSteps.SetAppSetting(URL_KEY, Url + "/lsc/r-api-sp-01");
             }
             catch (Exception ex)
             {
@@ -158,25 +153,6 @@ namespace LumitesterSC.Tests
             {
                 // Already gone.
             }
-        }
-
-        /// <summary>
-        /// stubs/cloud-server/bin/&lt;configuration&gt;/net10.0/CloudServer.dll of the repository
-        /// this test assembly was built in.
-        /// </summary>
-        private static string FindServerDll()
-        {
-            var outputFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string configuration = outputFolder.Parent.Name;
-            for (var folder = outputFolder; folder != null; folder = folder.Parent)
-            {
-                string dll = Path.Combine(folder.FullName, "stubs", "cloud-server", "bin", configuration, "net10.0", "CloudServer.dll");
-                if (File.Exists(dll))
-                {
-                    return dll;
-                }
-            }
-            throw new FileNotFoundException("CloudServer.dll not found above " + outputFolder.FullName);
         }
     }
 }

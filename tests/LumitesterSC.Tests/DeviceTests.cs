@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -350,13 +349,7 @@ namespace LumitesterSC.Tests
 
             public DeviceStandIn(string[] options)
             {
-                var binFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                var root = binFolder;
-                while (!Directory.Exists(Path.Combine(root.FullName, "stubs", "device")))
-                {
-                    root = root.Parent;
-                }
-                string dll = Path.Combine(root.FullName, "stubs", "device", "bin", binFolder.Parent.Name, binFolder.Name, "DeviceStub.dll");
+                string dll = ProgramSteps.StandInDll("device", "DeviceStub");
 
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
                 start.ArgumentList.Add(dll);
@@ -376,7 +369,7 @@ namespace LumitesterSC.Tests
                 var pathLine = mProcess.StandardOutput.ReadLineAsync();
                 Assert.True(pathLine.Wait(TimeSpan.FromSeconds(20)), "the device stand-in did not start");
 
-                SetPortSetting(pathLine.Result);
+                ProgramSteps.SetAppSetting(PORT_SETTING, pathLine.Result);
             }
 
             public string[] Log
@@ -400,22 +393,10 @@ namespace LumitesterSC.Tests
                 var controller = CommunicateController.SharedManager();
                 SpinWait.SpinUntil(() => !controller.IsSendingDeviceInfo(), TimeSpan.FromSeconds(20));
                 controller.DisposeSerialPort();
-                SetPortSetting(null);
+                ProgramSteps.SetAppSetting(PORT_SETTING, null);
                 mProcess.Kill();
                 mProcess.WaitForExit();
                 mProcess.Dispose();
-            }
-
-            private static void SetPortSetting(string path)
-            {
-                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                config.AppSettings.Settings.Remove(PORT_SETTING);
-                if (path != null)
-                {
-                    config.AppSettings.Settings.Add(PORT_SETTING, path);
-                }
-                config.Save(ConfigurationSaveMode.Modified);
-                ConfigurationManager.RefreshSection("appSettings");
             }
         }
 

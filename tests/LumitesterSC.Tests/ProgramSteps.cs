@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -47,6 +48,41 @@ namespace LumitesterSC.Tests
                 csv.Context.RegisterClassMap(mappingType);
                 await csv.WriteRecordsAsync(records);
             }
+        }
+
+        /// <summary>
+        /// Sets (or, with null, removes) an app setting in the test host's own config file, which
+        /// is where the program's ConfigurationManager.AppSettings reads in the test host.
+        /// </summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove(key);
+            if (value != null)
+            {
+                config.AppSettings.Settings.Add(key, value);
+            }
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        /// <summary>
+        /// stubs/&lt;folder&gt;/bin/&lt;configuration&gt;/net10.0/&lt;assembly&gt;.dll of the
+        /// repository this test assembly was built in (the test project builds the stand-ins).
+        /// </summary>
+        public static string StandInDll(string folder, string assembly)
+        {
+            var outputFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string configuration = outputFolder.Parent.Name;
+            for (var parent = outputFolder; parent != null; parent = parent.Parent)
+            {
+                string dll = Path.Combine(parent.FullName, "stubs", folder, "bin", configuration, "net10.0", assembly + ".dll");
+                if (File.Exists(dll))
+                {
+                    return dll;
+                }
+            }
+            throw new FileNotFoundException(assembly + ".dll not found above " + outputFolder.FullName);
         }
     }
 }
