@@ -340,9 +340,7 @@ namespace LumitesterSC
         /// </summary>
         public static void NavigateToMeasurement()
         {
-            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
-            MainPage mainPage = mainWindow?.MainFrame.Content as MainPage;
-            mainPage?.NavigateMenu(0);
+            MainPage.SharedManager().NavigateMenu(0);
         }
 
         /// <summary>

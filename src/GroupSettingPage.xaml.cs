@@ -357,11 +357,12 @@ namespace LumitesterSC
         /// <param name="e"></param>
         private void OnClickNotJoinButton(object sender, RoutedEventArgs e)
         {
+            // The invitation row of the button becomes the selected one.
+            listViewGroupSetting.SelectedItem = ((FrameworkElement)sender).DataContext;
             NotJoinGroup();
         }
         private void NotJoinGroup()
         {
-            // The invitation row comes from the list selection, not from the button's own row.
             int listIndex = listViewGroupSetting.SelectedIndex;
             string newMessage = Common.GetResource("WD_CHK_10");
 
@@ -442,6 +443,7 @@ namespace LumitesterSC
         /// <param name="e">Event</param>
         private void OnClickJoinButton(object sender, RoutedEventArgs e)
         {
+            listViewGroupSetting.SelectedItem = ((FrameworkElement)sender).DataContext;
             JoinGroup();
         }
 

@@ -310,7 +310,7 @@ namespace LumitesterSC
         /// <param name="userSeq">ユーザーシーケンス</param>
         private void IncompleteCloudEnablement(int userSeq)
         {
-            // "Yes" means switch to the guest user; "No" resumes the interrupted cloud enablement.
+            // OK finishes the new cloud account; Cancel deletes it and goes on as the guest user.
             bool isGuest = Common.ShowInformationWithOption(Common.GetResource("WD_CHK_29") + Common.GetResource("WD_INFO_15"));
             // Local data is restored from the temporary copy before either branch runs.
             mController.RestoreFromTmp(userSeq);
@@ -318,7 +318,7 @@ namespace LumitesterSC
             //ゲストユーザーのDBにすぐ保存するために必要（SwitchToGuestMode()ではダメ）
             Database.ChangeUser(Common.GUEST_USER);
 
-            // 「はい」でゲストユーザーに変更
+            // OK: the cloud set-up is finished
             if (isGuest)
             {
                 //再開処理を実行させない為、フェーズファイル削除とログインユーザーの変更を通す事
@@ -328,7 +328,7 @@ namespace LumitesterSC
                 return;
             }
 
-            //「いいえ」で処理再開（ゲストユーザー移行はサーバーリクエストの結果に依存）
+            // Cancel: the new account is deleted (the move to the guest user waits for the server's answer)
             CloudEnablementPhaseData phaseData = mCloudEnableController.LoadCloudEnablementPhase();
 
             //パスワード未認証の場合はゲストモードへ移行

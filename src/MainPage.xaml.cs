@@ -268,6 +268,8 @@ namespace LumitesterSC
         //---------------------------------------------
         private void NavigateToPage(int idx)
         {
+            // Kept so that a change of measurer asks the password again for the page on display.
+            mMenuListSelectedIndex = idx;
             try {
                 // Menu.Setting and mainMenu.Setting are both 6, so callers may pass either enum
                 // here. Any other index is looked up in Common.MainUriList, which must follow the

@@ -69,6 +69,7 @@ namespace LumitesterSC
                 {
                     window.Close();
                 }
+                return;
             }
 
             // DELEGATEをRESET

@@ -140,6 +140,8 @@ namespace LumitesterSC
         /// <param name="e">Event parameter</param>
         private void buttonMeasure_Click(object sender, RoutedEventArgs e)
         {
+            // The card of the button becomes the selected one.
+            this.listBoxMeasurement.SelectedItem = ((FrameworkElement)sender).DataContext;
             this.startMeasure(false);
         }
 
@@ -150,6 +152,7 @@ namespace LumitesterSC
         /// <param name="e">Event parameter</param>
         private void buttonReMeasure_Click(object sender, RoutedEventArgs e)
         {
+            this.listBoxMeasurement.SelectedItem = ((FrameworkElement)sender).DataContext;
             this.startMeasure(true);
         }
 

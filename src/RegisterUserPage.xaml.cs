@@ -87,6 +87,11 @@ namespace LumitesterSC
             comboBoxArea.IsEnabled = false;
         }
 
+        /// <summary>Opened by URI from the settings, not from the login page.</summary>
+        public RegisterUserPage() : this(false)
+        {
+        }
+
         /// <summary>同意のチェックボックスをクリック時に実行する処理</summary>
         private void checkBoxUserPolicy_Click(object sender, RoutedEventArgs e)
         {

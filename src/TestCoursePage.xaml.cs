@@ -73,6 +73,26 @@ namespace LumitesterSC
         /// <param name="e"></param>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            // A measurer who is not the administrator gives the password when the plan menu is locked.
+            if (!new MeasurerController().IsNowAdministrator() &&
+                (new UserInformationController().GetLoginUserInformation().MeasurerKbn & (int)Constant.MeasurerKbn.PlanSetting) != 0)
+            {
+                RequestPasswordBox passwordWindow = new RequestPasswordBox();
+                try
+                {
+                    passwordWindow.ShowDialog();
+                }
+                catch (Exception ex)
+                {
+                    Common.ShowError(ex.ToString());
+                }
+                if (!passwordWindow.PasswordRequestResult)
+                {
+                    Common.NavigateToMeasurement();
+                    return;
+                }
+            }
+
             // Set before the request so that the completion callback rebuilds the list.
             mIsPageLoaded = true;
             // Input is disabled and the processing window shown before the request, so the window
@@ -400,11 +420,12 @@ namespace LumitesterSC
                 mainPage.DisplayDeviceImage();
                 //設定ページに戻す
                 SettingPage settingPage = new SettingPage();
-                // Clears the selection of the enclosing page's setting list. The cast requires
-                // that page to contain a ListView named listViewSetting.
+                // Clears the selection of the enclosing page's setting list, where there is one.
                 var parent = Common.FindAncestor<Page>(Common.GetParent(this));
-                ListView listViewSetting = (ListView)parent.FindName("listViewSetting");
-                listViewSetting.SelectedIndex = -1;
+                if (parent?.FindName("listViewSetting") is ListView listViewSetting)
+                {
+                    listViewSetting.SelectedIndex = -1;
+                }
 
 
             });

@@ -36,6 +36,7 @@ namespace LumitesterSC
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             textBlockTermsOfService.Text = Common.GetResource("language_terms_of_service");
+            checkBoxAgree.Content = Common.GetResource("WD_TERMS_AGREE");
         }
 
         /// <summary>
