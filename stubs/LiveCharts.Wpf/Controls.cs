@@ -32,11 +32,6 @@ namespace LiveCharts.Wpf
         {
             Series = new SeriesCollection();
         }
-
-        protected void OnDataClick(ChartPoint point)
-        {
-            DataClick?.Invoke(this, point);
-        }
     }
 
     public class CartesianChart : Chart
@@ -47,7 +42,6 @@ namespace LiveCharts.Wpf
 
     public class PieChart : Chart
     {
-        public double InnerRadius { get; set; }
     }
 
     public class AxesCollection : List<Axis>
@@ -87,18 +81,12 @@ namespace LiveCharts.Wpf
 
         public SectionsCollection Sections { get; set; } = new SectionsCollection();
         public Separator Separator { get; set; } = new Separator();
-        public Func<double, string> LabelFormatter { get; set; }
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
-        public bool ShowLabels { get; set; } = true;
     }
 
     public class AxisSection : FrameworkElement
     {
         public double Value { get; set; }
-        public double SectionWidth { get; set; }
         public Brush Stroke { get; set; }
-        public Brush Fill { get; set; }
         public double StrokeThickness { get; set; }
         public DoubleCollection StrokeDashArray { get; set; }
     }
@@ -106,9 +94,6 @@ namespace LiveCharts.Wpf
     public class Separator : FrameworkElement
     {
         public double Step { get; set; } = double.NaN;
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
-        public bool IsEnabled2 { get; set; } = true;
     }
 
     public class Series : FrameworkElement, ISeriesView
@@ -124,8 +109,6 @@ namespace LiveCharts.Wpf
 
         public string Title { get; set; }
         public Brush Fill { get; set; }
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
         public bool DataLabels { get; set; }
         public Func<ChartPoint, string> LabelPoint { get; set; }
         public FontFamily FontFamily { get; set; }
@@ -136,13 +119,11 @@ namespace LiveCharts.Wpf
     public class LineSeries : Series
     {
         public double LineSmoothness { get; set; }
-        public double PointGeometrySize { get; set; }
     }
 
     public class RowSeries : Series
     {
         public double MaxRowHeigth { get; set; }
-        public double RowPadding { get; set; }
     }
 
     public class StackedRowSeries : Series
@@ -151,15 +132,11 @@ namespace LiveCharts.Wpf
 
     public class PieSeries : Series
     {
-        public double PushOut { get; set; }
     }
 
     /// <summary>A series as a legend lists it.</summary>
     public class SeriesViewModel
     {
-        public string Title { get; set; }
-        public Brush Fill { get; set; }
-        public Brush Stroke { get; set; }
     }
 
     public interface IChartLegend : INotifyPropertyChanged

@@ -156,10 +156,6 @@ namespace CloudServer
         public JsonArray Industries { get; }
         public JsonArray Notices { get; }
         public string MinAppVersion { get; }
-        /// <summary>
-        /// Mail a real server would send; in memory mode only here and on the console.
-        /// </summary>
-        public List<string> Outbox { get; } = new List<string>();
 
         public Store(string? folder, string minAppVersion)
         {
@@ -207,7 +203,7 @@ namespace CloudServer
         }
 
         /// <summary>
-        /// Sends mail: one JSON line appended to outbox.log (or kept in memory) and echoed to the
+        /// Sends mail: one JSON line appended to outbox.log (not in memory mode) and echoed to the
         /// console as "outbox {...}".
         /// </summary>
         public void Mail(string to, string kind, string text)
@@ -216,10 +212,6 @@ namespace CloudServer
             if (mFolder != null)
             {
                 File.AppendAllText(Path.Combine(mFolder, "outbox.log"), line + Environment.NewLine);
-            }
-            else
-            {
-                Outbox.Add(line);
             }
             Console.WriteLine("outbox " + line);
         }
