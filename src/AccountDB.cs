@@ -320,9 +320,12 @@ namespace LumitesterSC
         //データベースINSERTする（引数：SQL文字列、パラメータ内容）
         public int Insert(string sqlText, List<SQLiteParameter> sqlParams)
         {
-            // Execute's count is dropped. After a failure this still returns the connection's last
-            // inserted id, or 0 if there is none. Ids above int.MaxValue wrap on the cast.
-            this.Execute(sqlText, sqlParams);
+            // When Execute inserts no row (including a failure) this returns 0. Ids above
+            // int.MaxValue wrap on the cast.
+            if (this.Execute(sqlText, sqlParams) <= 0)
+            {
+                return 0;
+            }
 
             // INSERTした時にできたレコードIDを返す
             return (int)mConnection.LastInsertRowId;
