@@ -170,20 +170,27 @@ namespace LumitesterSC
             // below cannot touch controls.
             var selectedSetIndex = this.listBoxPointSet.SelectedIndex;
             var searchString = this.textBlockSearch.Text;
+            var requestId = ++this.mSetRequestId;
 
             Task.Factory.StartNew(() =>
             {
                 // The database query runs off the UI thread.
-                this.mDisplayMeasurePointList = this.GetMeasurementPointList(this.mPointSetList[selectedSetIndex].Set);
+                var displayList = this.GetMeasurementPointList(this.mPointSetList[selectedSetIndex].Set);
 
                 // An empty set generates no rows, so OnGeneratorStatusChanged never fires and the
                 // busy state must be ended here instead.
-                if (this.mDisplayMeasurePointList.Count > 0)
+                if (displayList.Count > 0)
                 {
                     List<MeasurementPoint> pointList;
 
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (requestId != this.mSetRequestId)
+                        {
+                            return;
+                        }
+                        this.mDisplayMeasurePointList = displayList;
+
                         // String.Contains is ordinal and case-sensitive, so "abc" does not match
                         // "ABC".
                         if (string.IsNullOrEmpty(searchString))
@@ -214,6 +221,12 @@ namespace LumitesterSC
                 {
                     this.Dispatcher.Invoke(() =>
                     {
+                        if (requestId != this.mSetRequestId)
+                        {
+                            return;
+                        }
+                        this.mDisplayMeasurePointList = displayList;
+
                         if (this.mProcessingWindow != null)
                         {
                             Common.SetPageEnable(this, true);
@@ -503,5 +516,8 @@ namespace LumitesterSC
         /// 処理中ウィンドウ
         /// </summary>
         private ProcessingWindow mProcessingWindow;
+
+        // 最新のポイントセット読込要求番号
+        private int mSetRequestId;
     }
 }
