@@ -1992,13 +1992,18 @@ namespace LumitesterSC
                         }
                     }
                 }
+                else
+                {
+                    // API Error.
+                    OnTestCourseListResponseReceived(UNEXPECTED_ERROR, null, null, null, null);
+                }
             }
             catch (Exception ex)
             {
                 Common.Log(ex.ToString());
 
                 // Http Request Error.
-                OnResponseReceived(UNEXPECTED_ERROR, null, null, null, null);
+                OnTestCourseListResponseReceived(UNEXPECTED_ERROR, null, null, null, null);
             }
         }
 
