@@ -843,11 +843,10 @@ namespace LumitesterSC
                     {
                         mGroup_Status.JoinFlag = data[mApiManager.API_ITEM_JOIN_FLAG];
                     }
-                    // Unlike every other column, this one is read without the null guard, so each
-                    // row must carry a non-null value here. The test is an ordinal, case-sensitive
+                    // A null value here leaves the flag false. The test is an ordinal, case-sensitive
                     // match against "True". Only that exact text sets the flag; "true", "TRUE" or
                     // "1" all leave it false.
-                    mGroup_Status.EachReadFlag = data[mApiManager.API_ITEM_EACH_READ_FLAG].Equals("True") ? true : false;
+                    mGroup_Status.EachReadFlag = "True".Equals(data[mApiManager.API_ITEM_EACH_READ_FLAG]) ? true : false;
                     mGroupStatus_List.Add(mGroup_Status);
                 }
             }
