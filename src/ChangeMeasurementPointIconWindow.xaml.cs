@@ -219,7 +219,7 @@ namespace LumitesterSC
                 if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 6)
                 {
                     // Industry items are 6th to 3rd from the end. Choosing "no image" or a
-                    // standard point leaves mBusinessType unchanged.
+                    // standard point resets mBusinessType to -1.
                     mBusinessType = 1;
                 }
                 // 住まいづくりの場合
@@ -243,6 +243,10 @@ namespace LumitesterSC
                     // 0 marks an own image, so OK takes the single-point path.
                     mBusinessType = 0;
                     ReadLocalImage(oldSelectedIndex);
+                }
+                else
+                {
+                    mBusinessType = -1;
                 }
             }
 
@@ -581,6 +585,7 @@ namespace LumitesterSC
                             // Set DPI of image (xDpi, yDpi)
                             bitmap.SetResolution(96, 96);
                             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                            stream.Position = 0;
 
                             // 全画像を表示
                             mBitmapImage = new BitmapImage();
