@@ -896,11 +896,13 @@ namespace LumitesterSC
 		private void OnSelectionChangedPlan(object sender, SelectionChangedEventArgs e)
 		{
 			int iSelectedIndex = comboBoxPlan.SelectedIndex;
+			string selectedName = comboBoxPlan.SelectedItem as string;
+			TestCourse selectedCourse = mTestCourseList.FirstOrDefault(c => c.DeleteFlag != 1 && c.Name == selectedName);
 			// Index 0 is the "all" entry, so the saved course is left as it was.
-			if (iSelectedIndex != 0)
+			if (iSelectedIndex != 0 && selectedCourse != null)
 			{
-				mConditions.TestCourseName = mTestCourseList[iSelectedIndex - 1].Name;
-				mConditions.TestCourse = mTestCourseList[iSelectedIndex - 1];
+				mConditions.TestCourseName = selectedCourse.Name;
+				mConditions.TestCourse = selectedCourse;
 			}
 		}
 
