@@ -360,6 +360,7 @@ namespace LumitesterSC
         private void CompleteCloudEnablement(int userSeq)
         {
             CloudEnablementPhaseData phaseData = this.mCloudEnablementPhaseController.LoadCloudEnablementPhase();
+            this.mUserInfo.UserSeq = userSeq;
 
             // Same order as the fresh path: certify, record the certified phase with the password,
             // then send the update.
