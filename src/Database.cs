@@ -1458,10 +1458,14 @@ private static void CopyDirectory(string sourcePath, string destinationPath)
         /// <returns></returns>
         public int Insert(String sqlText, List<SQLiteParameter> sqlParams)
         {
-            Execute(sqlText, sqlParams);
-            // LastInsertRowId is read from the connection even when Execute failed, and then it
-            // still holds the id of the last successful insert. The cast from long keeps the low
+            int affected = Execute(sqlText, sqlParams);
+            // When Execute failed or inserted no row, 0 is returned instead of the id of an
+            // earlier insert. The cast from long keeps the low
             // 32 bits, so a row id of 2147483648 comes back as -2147483648.
+            if (affected <= 0)
+            {
+                return 0;
+            }
             return (int)mConnection.LastInsertRowId;
         }
 
