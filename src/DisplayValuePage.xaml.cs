@@ -45,10 +45,10 @@ namespace LumitesterSC
 
             //処理中ウィンドウ表示
             mProcessingWindow = null;
-            // The command is sent before the window opens. On this page only
-            // OnSettingDisplayButtonSeqFinished closes mProcessingWindow, so every send depends on
-            // that reply to dismiss it. The field is replaced on each send, so only the newest
-            // window is tracked.
+            // The command is sent before the window opens. On this page
+            // OnSettingDisplayButtonSeqFinished or OnDisconnected closes mProcessingWindow, so every
+            // send depends on the reply or a disconnect to dismiss it. The field is replaced on
+            // each send, so only the newest window is tracked.
             mProcessingWindow = new ProcessingWindow();
             mProcessingWindow.ShowDialog(Common.GetResource("WD_COMM_STATE_02"));
         }
@@ -215,6 +215,11 @@ namespace LumitesterSC
             // but shows the disconnect message instead.
             this.Dispatcher.Invoke(() =>
             {
+                if (mProcessingWindow != null)
+                {
+                    // 処理中ウィンドウを閉じる
+                    mProcessingWindow.CloseWindow();
+                }
                 //切断通知
                 Common.ShowError(Common.GetResource("WD_COMM_STATE_05"));
 
