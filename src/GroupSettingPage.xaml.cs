@@ -519,10 +519,9 @@ namespace LumitesterSC
                     mGroupSettingController.JoinGroup(mViewModel.DataSource[listIndex].GroupStatus, true);
                 });
 
-                // The layout switches to the member view as soon as the join request is started,
-                // without waiting for the reply. On success, the reply's DisplayGroupSetting then
-                // rebuilds the list from the server.
-                ChangeDisplayStyle((int)USER_GROUP_STATUS.MEMBER);
+                // The layout keeps the current status until the reply. On success, the reply's
+                // DisplayGroupSetting then rebuilds the list and layout from the server.
+                ChangeDisplayStyle(mLoginUserGroupStatus);
                 // Refresh failures are only logged, not shown.
                 try
                 {
@@ -977,6 +976,7 @@ namespace LumitesterSC
                                 // nothing is sent.
                                 Common.ShowError(Common.GetResource("WD_ERR_05"));
                                 textBoxGroupName.Text = userInformation.GroupName;
+                                mGroupName = userInformation.GroupName;
                                 return;
                             }
 
@@ -1053,6 +1053,7 @@ namespace LumitesterSC
                         {
                             // Declined: restore the stored name and re-enable the controls.
                             textBoxGroupName.Text = userInformation.GroupName;
+                            mGroupName = userInformation.GroupName;
                             SetDisplayEnable(true);
                         }
                     }
