@@ -282,10 +282,9 @@ namespace LumitesterSC
         // Format 02-0D-DE-AD
         public static NSData encode(string str) {
             String s = (String)str;
-            // Text with no hyphen gives empty data, even a single byte such as "0A". Because
-            // decode writes one byte with no hyphen, a round trip only keeps data of two bytes or
-            // more. A part that is not hex, or is above FF, throws.
-            if (s.Contains("-")) {
+            // Text with no hyphen gives empty data, unless it is a single byte such as "0A",
+            // which decode writes with no hyphen. A part that is not hex, or is above FF, throws.
+            if (s.Contains("-") || s.Length == 2) {
                 String[] didList = s.Split(new Char[] { '-' });
                 byte[] barray = new byte[didList.Length];
                 for (int i = 0; i < didList.Length; i++) {
