@@ -93,7 +93,7 @@ namespace LumitesterSC
 			if (maxValue > HISTOGRAM_MAX_NUM * 100)
 			{
 				// 表示設定最大値とする
-				maxValue = HISTOGRAM_MAX_NUM;
+				maxValue = minValue + HISTOGRAM_MAX_NUM;
 			}
 
 			// ヒストグラム範囲内のデータ
