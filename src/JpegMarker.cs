@@ -45,9 +45,10 @@ namespace LumitesterSC
             if ((bool)dialog.ShowDialog())
             {
                 //ファイル書き込み
-                FileStream stream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write);
+                FileStream stream = null;
                 try
                 {
+                    stream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write);
                     encorder.Save(stream);
                 }
                 catch (System.Exception e)
