@@ -69,6 +69,10 @@ namespace LumitesterSC
         /// <param name="sender">イベント発生する要素</param>
         /// <param name="e">イベント状態参照</param>
         private void Page_Loaded(object sender, RoutedEventArgs e) {
+            // ログインから戻った場合は最終ページを表示する
+            if (mPageNumber > (int)mPage.Page4) {
+                mPageNumber = (int)mPage.Page4;
+            }
             // ページの表示
             ShowPage(mPageNumber);
         }
@@ -81,6 +85,10 @@ namespace LumitesterSC
         /// <param name="sender">イベント発生する要素</param>
         /// <param name="e">イベント状態参照</param>
         private void buttonNext_Click(object sender, RoutedEventArgs e) {
+            // ログインページへ遷移済みの場合は何もしない
+            if (mPageNumber >= (int)mPage.Login) {
+                return;
+            }
             // ページ番号更新
             mPageNumber++;
             // Page4の場合
