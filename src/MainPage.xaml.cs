@@ -124,6 +124,7 @@ namespace LumitesterSC
                 // The controller delegate is detached so it no longer calls back into this page.
                 // Clearing mMainPage makes SharedManager build a fresh page next time.
                 mViewModel.Clear();
+                StopUsbConnetTimer();
                 mCommunicateController.communicateControllerDelegate = null;
                 mCommunicateController = null;
                 mMainPage = null;
@@ -376,7 +377,7 @@ namespace LumitesterSC
             // already saved skips the dialog.
             if(viewMainMeasurer.MeasurerName.Equals(loginUserInformation.UserID))
             {
-                if (!savedMeasurer.MeasurerName.Equals(viewMainMeasurer.MeasurerName))
+                if (savedMeasurer != null && !savedMeasurer.MeasurerName.Equals(viewMainMeasurer.MeasurerName))
                 {
                     bool result = this.GetPasswordRequestResult();
                     // The login user is read again after the dialog. If none is logged in then,
