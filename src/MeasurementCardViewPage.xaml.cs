@@ -551,8 +551,24 @@ namespace LumitesterSC
             // thread.
             Task.Factory.StartNew(() =>
             {
-                mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(userSeq, result, mPointSet);
-                DisplayData();
+                try
+                {
+                    mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(userSeq, result, mPointSet);
+                    DisplayData();
+                }
+                catch (Exception ex)
+                {
+                    Common.Log(ex.ToString());
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (mProcessingWindow != null)
+                        {
+                            Common.SetPageEnable(this, true);
+                            mProcessingWindow.Close();
+                            mProcessingWindow = null;
+                        }
+                    }));
+                }
             });
         }
 
