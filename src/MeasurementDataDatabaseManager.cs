@@ -359,14 +359,19 @@ namespace LumitesterSC
                 }
             }
 
-            // When nothing changed, Commit is not called and the last-update date is left
-            // untouched.
-            if (count > 0 && mMeasurementDataDB.Commit())
+            // When nothing changed, the empty transaction is closed and the last-update date is
+            // left untouched.
+            if (count > 0)
             {
+                if (!mMeasurementDataDB.Commit())
+                {
+                    return false;
+                }
                 UserInformation userInformation = mUserDBManager.GetLoginUserInformation();
                 return mLastUpdateDBManager.SaveLastUpdate(userInformation.UserSeq,
                     userInformation.UserSeq, mLastUpdateDBManager.SERVER_TABLE_MEASUREMENT_DATA, saveDate, "");
             }
+            mMeasurementDataDB.Commit();
             return true;
         }
 
@@ -392,7 +397,7 @@ namespace LumitesterSC
 
                 //点群写真の保存
                 string fileExtention = System.IO.Path.GetExtension(tmpData.Photo);
-                if (fileExtention.Equals(".jpg") || fileExtention.Equals(".jpeg"))
+                if (fileExtention == ".jpg" || fileExtention == ".jpeg")
                 {
                     UtilPhoto.SavePointIconPhotoToFolder(tmpData.UserSeq, (int)UtilPhoto.NS_ENUM.MEASUREMENT_POINT, tmpData.Photo,tmpData.PhotoValue);
                 }
@@ -409,6 +414,7 @@ namespace LumitesterSC
                     return false;
                 }
             }
+            mMeasurementDataDB.Commit();
             return true;
         }
 
