@@ -825,12 +825,15 @@ namespace LumitesterSC
             MeasurementPage measurementPage = Common.FindAncestor<MeasurementPage>(this);
             if (measurementPage != null)
             {
-                measurementPage.frameMainPage.ContentRendered += (s, a) =>
-                {
-                    listViewMeasurement.SelectedIndex = LIST_FIRST_SELECTED;
-                };
+                measurementPage.frameMainPage.ContentRendered -= FrameMainPage_ContentRendered;
+                measurementPage.frameMainPage.ContentRendered += FrameMainPage_ContentRendered;
 
             }
+        }
+
+        private void FrameMainPage_ContentRendered(object sender, EventArgs e)
+        {
+            listViewMeasurement.SelectedIndex = LIST_FIRST_SELECTED;
         }
 
         /// <summary>
