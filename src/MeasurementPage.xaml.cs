@@ -139,6 +139,10 @@ namespace LumitesterSC
                         break;
                     }
                 }
+                if (this.listBoxPointSet.SelectedIndex == -1)
+                {
+                    this.listBoxPointSet.SelectedIndex = 0;
+                }
             } 
             else
             {
