@@ -40,9 +40,8 @@ namespace LumitesterSC
         /// </summary>
         public void UploadLocalData(LastUpdate lastUpdate, UserInformation userInfo, int userSeq)
         {
-            string searchCondition = null;
-            // Before the first sync the condition stays null, so no user or date filter is
-            // applied.
+            string searchCondition = SearchCondition.Equal("user_seq", userSeq);
+            // Before the first sync only the user filter is applied, with no date filter.
             if (UtilDate.IsInitialDateTime(lastUpdate.ServerSynchronizeDate) == false)
             {
                 searchCondition = SearchCondition.JoinWithAndCondition(new List<string>{
@@ -356,8 +355,8 @@ namespace LumitesterSC
                 }
             }
 
-            // When nothing changed, no commit happens and no last-update record is written, but
-            // the method still returns true.
+            // When nothing changed, the empty transaction is closed and no last-update record is
+            // written, but the method still returns true.
             if (updatedNumberOfPoint > 0)
             {
                 if (mMeasurementPointDB.Commit())
@@ -371,6 +370,7 @@ namespace LumitesterSC
                 }
                 return false;
             }
+            mMeasurementPointDB.Commit();
             return true;
         }
 
@@ -397,7 +397,7 @@ namespace LumitesterSC
                 // The photo is written even when the row was unchanged, and before commit. The
                 // extension check is case-sensitive, so ".JPG" is skipped.
                 string extensionString = System.IO.Path.GetExtension(pointSet.Photo);
-                if (extensionString.Equals(".jpg") || extensionString.Equals(".jpeg"))
+                if (extensionString == ".jpg" || extensionString == ".jpeg")
                 {
                     //サーバーから取得した測定点に画像があった時にフォルダに保存する処理
                     UtilPhoto.SavePointIconPhotoToFolder(
@@ -416,6 +416,7 @@ namespace LumitesterSC
                 }
                 return false;
             }
+            mMeasurementPointDB.Commit();
             return true;
         }
 
