@@ -532,7 +532,7 @@ namespace LumitesterSC
             // 最新の測定データを設定
             if (measurementDataList.Any())
             {
-                mPoint.LatestMeasurementData = measurementDataList.Last();
+                mPoint.LatestMeasurementData = mPoint.MeasurementDataList.First();
             }
 
             // 右側の表示する測定データを更新する
@@ -666,7 +666,7 @@ namespace LumitesterSC
             double yMax = 0;
 
             // 折れ線グラフの横軸のリストが生成されている場合
-            if (mLineChartSource != null)
+            if (mLineChartSource != null && mLineChartSource.Length > 0)
             {
                 // 折れ線グラフの横軸のリストの最大値を取得
                 double maxSource = mLineChartSource.Max();
