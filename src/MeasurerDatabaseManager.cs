@@ -259,7 +259,7 @@ namespace LumitesterSC
                     count++;
                 }
             }
-            // When no row changed, nothing is committed and the last-update date is kept.
+            // When no row changed, the empty transaction is closed and the last-update date is kept.
             if (count > 0)
             {
                 if (mMeasurerDB.Commit())
@@ -273,6 +273,7 @@ namespace LumitesterSC
                     return false;
                 }
             }
+            mMeasurerDB.Commit();
             return true;
         }
 
@@ -309,6 +310,7 @@ namespace LumitesterSC
                     return false;
                 }
             }
+            mMeasurerDB.Commit();
             return true;
         }
 
@@ -387,6 +389,7 @@ namespace LumitesterSC
         {
             List<Measurer> result = new List<Measurer>();
             result = mMeasurerDB.GetDBMeasurer(null, null);
+            result = result.Where(m => m.UserSeq == userSeq).ToList();
             return result;
         }
 
