@@ -212,6 +212,8 @@ namespace LumitesterSC
             {
                 // Any failure while building leaves the viewer empty, because Document was cleared
                 // above.
+                Common.Log(e.ToString());
+                CloseProcessingDialog();
                 Common.ShowError(Common.GetResource("WD_ERR_18"));
             }
         }
