@@ -39,7 +39,7 @@ namespace LumitesterSC
         /// Click subscribers are not raised here, because base.OnClick is not called; work goes
         /// through MainProcess instead.
         /// </summary>
-        protected override void OnClick(EventArgs e)
+        protected override async void OnClick(EventArgs e)
         {
             try
             {
@@ -47,13 +47,15 @@ namespace LumitesterSC
                 {
                     BeforeProcess?.Invoke(this, e);
                     // With the dialog flag set, MainProcess runs on a pool thread, so its handlers
-                    // must marshal any control access. Its exceptions do not reach this try block.
+                    // must marshal any control access. Its exceptions are rethrown by the await
+                    // below.
                     Task task1 = new Task(
                         () =>
                         {
                             MainProcess?.Invoke(this, e);
                         });
                     task1.Start();
+                    await task1;
                 }
                 else
                 {
@@ -63,7 +65,7 @@ namespace LumitesterSC
             }
             finally
             {
-                // This runs as soon as the task is started, not when MainProcess ends.
+                // This runs when MainProcess ends.
                 if (mShowProcessingDialog)
                 {
                     AfterProcess?.Invoke(this, e);
