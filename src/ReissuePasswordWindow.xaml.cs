@@ -119,7 +119,7 @@ namespace LumitesterSC
                 {
                     if (mProcessingWindow != null)
                     {
-                        Common.SetPageEnable(this, false);
+                        Common.SetPageEnable(this, true);
                         mProcessingWindow.CloseWindow();
                     }
                     if (result)
