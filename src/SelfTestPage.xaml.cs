@@ -489,6 +489,30 @@ namespace LumitesterSC
         /// <param name="countdown"></param>
         public void OnSettingSelfTestCleaningStartSeqFinished(int result, int countdown)
         {
+            //レスポンスでエラー有り
+            if (result != 0)
+            {
+                //蓋開閉エラー表示フラグ
+                mIsCoverAlertShow = false;
+
+                this.Dispatcher.Invoke(() =>
+                {
+                    //自己診断ウィンドウを閉じる
+                    CloseSelfTestWindow();
+
+                    Common.ShowError(Common.GetResource("WD_COMM_STATE_03"));
+
+                    MainPage.SharedManager().DisplayDeviceImage();
+
+                    SettingPage AncestorObjct = Common.FindAncestor<SettingPage>(this);
+                    if (AncestorObjct != null)
+                    {
+                        AncestorObjct.listViewSetting.SelectedIndex = -1;
+                    }
+                });
+                return;
+            }
+
             //自己診断シーケンスがクリーニング開始シーケンス中
             if (mSelfTestState == SELFTEST_STATUS_CLEANING_START_SEQ)
             {
@@ -807,14 +831,29 @@ namespace LumitesterSC
         /// </summary>
         public void OnNotificationDeviceWatchEnded()
         {
-            // Unlike cover watching, this is not gated by mIsCoverAlertShow; it only closes the
-            // device alert.
+            // Unlike cover watching, closing the device alert is not gated by mIsCoverAlertShow.
+            // A paused countdown restarts from its saved full value.
             this.Dispatcher.Invoke(() =>
             {
                 Common.Log("デバイス検知解除");
 
                 //デバイス通知アラートを閉じます
                 CloseDeviceAlert();
+
+                //カウントダウン中であれば再開します
+                if (mIsCoverAlertShow && !mIsDisplayCoverErr &&
+                    (mSelfTestState == SELFTEST_STATUS_SELFTEST_COUNTDOWN || mSelfTestState == SELFTEST_STATUS_CLEANING_COUNTDOWN))
+                {
+                    //カウントダウン値設定
+                    mCountdown = (mSelfTestState == SELFTEST_STATUS_SELFTEST_COUNTDOWN) ? mSelfTestCountdown : mCleaningCountdown;
+
+                    //カウントダウンを再表示します
+                    mSelfTestWindow.TextCenter = mCountdown.ToString();
+                    mSelfTestWindow.SetWindow();
+
+                    //タイムアウトタイマー開始
+                    StartTimeoutTimer();
+                }
             });
         }
 
