@@ -455,6 +455,8 @@ namespace LumitesterSC
         public void onConnectFailed()
         {
             mConnecting = false;
+            mIsConnecting = false;
+            mConnectSeq = 0;
             if (communicateControllerDelegate != null)
             {
                 communicateControllerDelegate.OnConnectSeqFinished(RESULT_FAILED,

@@ -64,6 +64,7 @@ namespace LumitesterSC
         mSerialPort.Parity = Parity.None;
         mSerialPort.WriteTimeout = 500;
         mSerialPort.ReadTimeout = 10000;
+        mSerialPort.DataReceived -= OnDataReceived;
         mSerialPort.DataReceived += OnDataReceived;
       }
       catch (Exception e)
@@ -110,9 +111,13 @@ namespace LumitesterSC
       }
       catch (Exception e)
       {
-        // An exception while opening, such as a missing or busy port, is only logged, and neither
-        // the connected nor the failed callback runs.
+        // An exception while opening, such as a missing or busy port, is logged and reported
+        // through the failed callback. One thrown by the connected callback is only logged.
         Common.Log(e.ToString());
+        if (!mSerialPort.IsOpen)
+        {
+          mOnConnectFailedDelegate();
+        }
       }
 
     }
