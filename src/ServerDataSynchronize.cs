@@ -714,6 +714,10 @@ namespace LumitesterSC
                 Common.AddLog("日時同期が空 最終更新日時", serverLastUpdateDate);
                 return true;
             }
+            if (localDBLastUpdate == null)
+            {
+                return false;
+            }
             if (UtilDate.IsInitialDateTime(localDBLastUpdate.ServerSynchronizeDate) && serverLastUpdateDate != "")
             {
                 Common.AddLog("日時同期が空 最終更新日時", serverLastUpdateDate);
