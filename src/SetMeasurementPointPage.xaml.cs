@@ -330,11 +330,10 @@ namespace LumitesterSC
         // 測定点アイコン選択画面を出す
         private void imageMeasurementPointIcon_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            string selectedSet = this.mViewModel.SetDataSource[this.mSetSelectIndex];
             List<MeasurementPoint> pointList = this.DisplayEditPointWindow(true);
             if (pointList.Count > 0)
             {
-                this.mDisplayAllPointList[selectedSet][this.mPointSelectIndex].MeasurementPoint = pointList[0];
+                this.mViewModel.PointDataSource[this.mPointSelectIndex].MeasurementPoint = pointList[0];
 
                 BitmapImage bitmapPhoto = Icons.GetDisplayPointImage(pointList[0].Photo);
                 if (bitmapPhoto != null)
@@ -1236,12 +1235,11 @@ namespace LumitesterSC
         private List<MeasurementPoint> DisplayEditPointWindow(bool isEdit)
         {
             List<MeasurementPoint> pointList = new List<MeasurementPoint>();
-            string setName = this.mViewModel.SetDataSource[this.mSetSelectIndex];
             if (isEdit)
             {
                 // In icon-edit mode the dialog gets the selected point's DTO; in add mode it gets
                 // an empty list.
-                pointList.Add(this.mDisplayAllPointList[setName][this.mPointSelectIndex].MeasurementPoint);
+                pointList.Add(this.mViewModel.PointDataSource[this.mPointSelectIndex].MeasurementPoint);
             }
 
             ChangeMeasurementPointIconWindow changeBenchmarkNamePage = new ChangeMeasurementPointIconWindow(isEdit, pointList, this.mViewModel.SetDataSource[this.mSetSelectIndex]);
