@@ -533,6 +533,12 @@ namespace LumitesterSC
                 // 変更を加えると直ぐ更新
                 mController.SynchronizeDBRequest();
             }
+            else if (mProcessingWindow != null)
+            {
+                // UI 処理表示を解除
+                Common.SetPageEnable(this, true);
+                mProcessingWindow.CloseWindow();
+            }
         }
 
         /// <summary>
@@ -592,14 +598,14 @@ namespace LumitesterSC
                 if (measurer.RowID == 0 && GetIndexOfMeasurerList(measurer) == true)
                 {
                     // 新しく登録されてDBから値が来ていない場合は直接リストから削除する
-                    mMeasurerList.RemoveAt(index);
-                    // Both lists are shifted together so their indexes stay aligned.
+                    mMeasurerList.RemoveAll(m => ReferenceEquals(m, measurer));
+                    // The row is removed from both lists.
                     mViewModel.ViewDataSource.RemoveAt(index);
                 }
                 else
                 {
                     // 更新予期リストから指定のものを削除する
-                    mMeasurerList[index].DeleteFlag = DELETE_CHECK_ON;
+                    measurer.DeleteFlag = DELETE_CHECK_ON;
                     // 表示上からViewModelを削除する
                     mViewModel.ViewDataSource[index].Visible = Visibility.Collapsed;
                     mViewModel.ViewDataSource[index].Measurer.DeleteFlag = DELETE_CHECK_ON;
