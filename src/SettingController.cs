@@ -270,8 +270,8 @@ namespace LumitesterSC
 
 
         /// <summary>
-        /// After a successful send, the flag routes the following replies to
-        /// ExecuteDeviceSettingGet.
+        /// After a successful send, the following replies are dispatched by the switch in
+        /// onDataReceive.
         /// </summary>
         public bool StartSelftest()
         {
@@ -281,7 +281,7 @@ namespace LumitesterSC
             bool ret = true;
             if (mCommunicateDevice.sendData(cmd))
             {
-                mIsDeviceSettingGetting = true;
+                mIsDeviceSettingGetting = false;
             }
             else
             {
@@ -407,9 +407,9 @@ namespace LumitesterSC
                 case 819:
                     mDeviceSetting.SetCapacitanceSwitch(Convert.ToByte(response[0]));
                     nextCommand = commander.GetCommand(1169, null);
-                    // The flag is cleared before the last request goes out, so that reply is
-                    // dispatched by the switch in onDataReceive instead of by this method.
-                    mIsDeviceSettingGetting = false;
+                    // The flag stays set while the last request goes out, so that reply is
+                    // also handled by this method.
+                    mIsDeviceSettingGetting = true;
                     break;
                 case 1170:
                     mDeviceSetting.SetDateTimerDisplayMode(Convert.ToByte(response[0]));
@@ -613,6 +613,10 @@ namespace LumitesterSC
                 mCommunicateController.communicateControllerDelegate = this;
                 this.mUpdateSeq = 1;
                 this.FwUpdateSeq();
+                if (mMcuFwFile == null)
+                {
+                    return;
+                }
 
                 this.Dispatcher.Invoke((Action)(() =>
                 {
