@@ -252,6 +252,12 @@ namespace LumitesterSC
                     );
                 }
             }
+            else
+            {
+                Common.AddLog("Ver1 -> Ver2 DB切替え失敗 seq={0}", userSeq);
+                mMigrationUserSeqIndex++;
+                ProcessMigrationVer1ToVer2();
+            }
         }
 
         /// <summary>
