@@ -237,6 +237,7 @@ namespace LumitesterSC
                 }
             }
             // No row changed: this is reported as success and the last-update date is left as is.
+            mTagDB.Commit();
             return true;
         }
 
@@ -283,6 +284,7 @@ namespace LumitesterSC
                     return false;
                 }
             }
+            mTagDB.Commit();
             return true;
         }
 
