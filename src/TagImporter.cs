@@ -149,7 +149,7 @@ namespace LumitesterSC
 
 
             // Only names not yet in the database are added. A new name repeated in the CSV is
-            // added once per row.
+            // added only once.
             foreach (var record in records)
             {
                 // レコードをキー=ヘッダー, 値=データの辞書に変換
@@ -169,6 +169,7 @@ namespace LumitesterSC
                     };
 
                     tagListData.Add(newTag);
+                    tagDictionary[tagName] = newTag;
                 }
             }
 
