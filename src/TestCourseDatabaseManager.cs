@@ -282,8 +282,8 @@ namespace LumitesterSC
                 return true;
             }
 
-            // All inserts and updates below share one transaction. It is committed only when at
-            // least one course changed.
+            // All inserts and updates below share one transaction. It is always committed; the
+            // sync date is saved only when at least one course changed.
             mTestCourseDatabase.Begin();
             int counter = 0;
 
@@ -342,6 +342,7 @@ namespace LumitesterSC
                     return false;
                 }
             }
+            mTestCourseDatabase.Commit();
             return true;
         }
 
