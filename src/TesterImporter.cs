@@ -83,6 +83,12 @@ namespace LumitesterSC
                         // directly after any ValidateRow text.
                         messageRow += Common.GetResource("WD_ERR_52"); // 測定端末名が既に存在する場合のエラーメッセージ
                     }
+                    else if (duplicateCheck.ContainsKey(testerName ?? string.Empty))
+                    {
+                        // CSVファイル内で同じ名称が既に出現している場合
+                        messageRow += Common.GetResource("WD_ERR_52");
+                    }
+                    duplicateCheck[testerName ?? string.Empty] = true;
 
                     if (!string.IsNullOrEmpty(messageRow))
                     {
