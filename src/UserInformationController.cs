@@ -395,6 +395,11 @@ namespace LumitesterSC
                         Delegate.OnLocalLoginFinished(false, Common.GetResource("WD_ERR_01"));
                     }
                 }
+                else
+                {
+                    Common.Log("Cannot:Login");
+                    Delegate.OnLocalLoginFinished(false, Common.GetResource("WD_ERR_01"));
+                }
             }
             else
             {
