@@ -310,11 +310,15 @@ namespace LumitesterSC
                 }
 
                 // 元画像の解像度を取得
-                var originalFrame = BitmapDecoder.Create(
-                    new Uri(filePath),
-                    BitmapCreateOptions.DelayCreation,
-                    BitmapCacheOption.None
-                ).Frames[0];
+                BitmapFrame originalFrame;
+                using (var originalStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    originalFrame = BitmapDecoder.Create(
+                        originalStream,
+                        BitmapCreateOptions.None,
+                        BitmapCacheOption.OnLoad
+                    ).Frames[0];
+                }
 
                 int originalWidth = originalFrame.PixelWidth;
                 int originalHeight = originalFrame.PixelHeight;
@@ -322,6 +326,7 @@ namespace LumitesterSC
                 // 画像の取得（BitmapImageで読み込むので、余計なメモリは食わない）
                 var bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.UriSource = new Uri(filePath);
 
                 // 横長は横の長さを制限して読み込む
