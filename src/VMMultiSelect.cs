@@ -67,6 +67,7 @@ namespace LumitesterSC
         {
             set 
             {
+                mIsChecked = value;
                 if (mIsChecked == true)
                 {
                     mVisible = Visibility.Visible;
@@ -75,6 +76,8 @@ namespace LumitesterSC
                 {
                     mVisible = Visibility.Hidden;
                 }
+                NotifyPropertyChanged("IsChecked");
+                NotifyPropertyChanged("Visible");
             }
             get
             {
@@ -103,7 +106,7 @@ namespace LumitesterSC
             set 
             { 
                 mVisible = value;
-                NotifyPropertyChanged("Visibility");
+                NotifyPropertyChanged("Visible");
             }
             get { return mVisible; }
         }
@@ -114,7 +117,7 @@ namespace LumitesterSC
                 mItemName = value;
                 if (mItemName != null)
                 {
-                    NotifyPropertyChanged("IsChecked");
+                    NotifyPropertyChanged("ItemName");
                 }
                 
             }
