@@ -219,7 +219,7 @@ namespace LumitesterSC
             set
             {
                 mLinkCharacter = value;
-                NotifyPropertyChanged("Url");
+                NotifyPropertyChanged("LinkCharacter");
             }
         }
 
