@@ -104,7 +104,7 @@ namespace LumitesterSC
             set
             {
                 mSetVisible = value;
-                NotifyPropertyChanged("Visible");
+                NotifyPropertyChanged("SetVisible");
             }
         }
         #endregion
@@ -198,7 +198,7 @@ namespace LumitesterSC
             set
             {
                 mPointVisible = value;
-                NotifyPropertyChanged("Visible");
+                NotifyPropertyChanged("PointVisible");
             }
         }
 
@@ -310,7 +310,7 @@ namespace LumitesterSC
             set
             {
                 mIsEnabled = value;
-                NotifyPropertyChanged("IsEnable");
+                NotifyPropertyChanged("IsEnabled");
             }
         }
 
