@@ -182,16 +182,16 @@ namespace LumitesterSC
 
             this.listViewTestCourseList.DataContext = mViewModel;
             this.listViewTestCourseContent.DataContext = mViewModel;
+
+            DisplayMeasurerComboBox();
           
 
             // Setting SelectedIndex raises SelectionChanged, which displays the course content
-            // before the measurer combo box is filled below. The index counts only courses without
+            // using the measurer combo box filled above. The index counts only courses without
             // the delete flag, because flagged ones were skipped above.
             this.listViewTestCourseList.SelectedIndex = mSelectedTestCourseIndex;
             // The indexer requires selectedIndex to be within the visible course list.
             this.listViewTestCourseList.ScrollIntoView(mViewModel.TestCourseListDataSourse[mSelectedTestCourseIndex]);
-
-            DisplayMeasurerComboBox();
 
         }
 
@@ -202,9 +202,10 @@ namespace LumitesterSC
 		/// <param name="e"></param>
 		void ButtonClose_Click(object sender, RoutedEventArgs e)
         {
-            // Only an unsynchronised close rolls back. In edit mode the field is pointed back at
-            // the snapshot. Otherwise Clear empties the list object the field refers to, which is
-            // the caller's list unless Synchronize has already replaced the field.
+            // After a synchronisation the field is pointed at the copy taken then, so later
+            // unsaved edits are dropped. Otherwise, in edit mode the field is pointed back at the
+            // snapshot, and in new mode Clear empties the list object the field refers to, which
+            // is the caller's list unless Synchronize has already replaced the field.
             if(!mIsSync)
             {
                 if(mIsEdit)
@@ -215,7 +216,11 @@ namespace LumitesterSC
                 {
                     mDBDataSource.Clear();
                 }
-            }       
+            }
+            else
+            {
+                mDBDataSource = mOriginalDBSource;
+            }
 
             Close();
         }
@@ -355,7 +360,8 @@ namespace LumitesterSC
                     contentView.Point = point;
                     contentView.PointName = point.Point;
                     contentView.SmartDisplayPointName = point.DisplayName;
-                    mViewModel.TestCourseListDataSourse[mSelectedTestCourseIndex].TestCourse.MeasurementPointList.Add(new TestCoursePoint() { Point = point, PointSeqNo = point.ServerID });
+                    var pointList = mViewModel.TestCourseListDataSourse[mSelectedTestCourseIndex].TestCourse.MeasurementPointList;
+                    pointList.Add(new TestCoursePoint() { Point = point, PointSeqNo = point.ServerID, Index = pointList.Count == 0 ? 0 : pointList.Max(x => x.Index) + 1 });
                     mViewModel.TestCourseContentDataSourse.Add(contentView);
                 }
             }
@@ -1444,6 +1450,7 @@ namespace LumitesterSC
                         }
                         // サーバーからコールしなおす
                         mDBDataSource = mTestCourseController.GetTestCourseListAll();
+                        mOriginalDBSource = Common.DeepCopy(mDBDataSource);
                         // 一つ前のデータをコールして再設定
                         int preSelectIndex = mSelectedTestCourseIndex;                        
                         // 削除したものの数を取得する
