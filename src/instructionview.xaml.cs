@@ -300,7 +300,8 @@ namespace LumitesterSC
                 // 知りたいことへ画面遷移
                 listViewInstructionMenu.SelectedIndex = 8;
                 // スクロールセット
-                this.listBoxInstruction.SelectedIndex = 3;
+                this.listBoxInstruction.SelectedIndex = 4;
+                this.listBoxInstruction.ScrollIntoView(this.listBoxInstruction.Items[this.listBoxInstruction.SelectedIndex]);
             }
             else if (clickContent.Equals(Common.GetResource("WD_ISR05_SECTION_01")))
             {
