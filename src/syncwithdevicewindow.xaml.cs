@@ -80,7 +80,7 @@ namespace LumitesterSC
         private List<string> mSetList = null;
         private List<string> mPointList = null;
         //測定者リスト
-        private List<string> mDisplayMeasurerList = null;
+        private List<string> mDisplayMeasurerList = new List<string>();
         //測定ポイント選択状態リスト
         private Dictionary<string, List<string>> mPointSetDictionary = null;
 
@@ -823,6 +823,10 @@ namespace LumitesterSC
                     }
                 );
             }
+            else
+            {
+                OnDatabaseSynchronizeFinished(true, null);
+            }
         }
 
 
@@ -1174,6 +1178,10 @@ namespace LumitesterSC
                 if (measurementPointList.Count > 0)
                 {
                     measurementPoint = measurementPointList[0];
+                }
+                if (measurementPoint is null)
+                {
+                    return;
                 }
 
                 //許容値から結果を判定する
