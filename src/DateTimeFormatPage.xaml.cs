@@ -182,6 +182,10 @@ namespace LumitesterSC
         public void OnDisconnected() {
             Dispatcher.Invoke(new Action(() =>
             {
+                // ProcessingWindowのクローズ
+                if (mProcessingWindow != null) {
+                    mProcessingWindow.CloseWindow();
+                }
                 // 通信エラー画面を表示する
                 Common.ShowError(Common.GetResource("WD_COMM_STATE_05"));
                 // MainWindowの標準画像を表示する

@@ -121,6 +121,10 @@ namespace LumitesterSC
       // is made.
       Dispatcher.Invoke(new Action(() =>
       {
+        if (this.mProcessingWindow != null)
+        {
+          this.mProcessingWindow.CloseWindow();
+        }
         //タイムアウト
         Common.ShowError(Common.GetResource("WD_COMM_STATE_05", null), null);
 
