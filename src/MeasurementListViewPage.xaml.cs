@@ -650,14 +650,30 @@ namespace LumitesterSC
             // 表示データの取得
             Task.Factory.StartNew(() =>
             {
-                // 画面に表示している測定点のリスト
-                mDisplayMeasurePointList.Clear();
-                // The filtered list comes from a separate query by result and set, not from
-                // filtering the current list, so a previously chosen sort order is replaced by
-                // what this query returns.
-                mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(mLoginUserSeq, result, mPointSet);
-                // バーチャルリストビューにデータバインド
-                DisplayData();
+                try
+                {
+                    // 画面に表示している測定点のリスト
+                    mDisplayMeasurePointList.Clear();
+                    // The filtered list comes from a separate query by result and set, not from
+                    // filtering the current list, so a previously chosen sort order is replaced by
+                    // what this query returns.
+                    mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(mLoginUserSeq, result, mPointSet);
+                    // バーチャルリストビューにデータバインド
+                    DisplayData();
+                }
+                catch (Exception ex)
+                {
+                    Common.Log(ex.ToString());
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (mProcessingWindow != null)
+                        {
+                            Common.SetPageEnable(this, true);
+                            mProcessingWindow.Close();
+                            mProcessingWindow = null;
+                        }
+                    }));
+                }
             });
         }
 
