@@ -99,7 +99,7 @@ namespace LumitesterSC
         public int? UserSeq
         {
             get { return mUserSeq; }
-            set { mUserSeq = value; NotifyPropertyChanged("mUserSeq"); }
+            set { mUserSeq = value; NotifyPropertyChanged("UserSeq"); }
         }
 
         /// <summary>
