@@ -47,6 +47,24 @@ namespace LumitesterSC.Tests
         }
 
         [Fact]
+        public void ConnectToAMissingPortReportsTheFailureAndCanBeRetried()
+        {
+            ProgramSteps.SetAppSetting("SerialPortName", Path.Combine(Path.GetTempPath(), "no-such-port"));
+            try
+            {
+                mController.communicateControllerDelegate = mObserver;
+                Assert.True(mController.ConnectDeviceRequest(null));
+                Assert.Equal(RESULT_FAILED, mObserver.Next(nameof(Observer.OnConnectSeqFinished))[0]);
+                Assert.True(mController.ConnectDeviceRequest(null));
+                Assert.Equal(RESULT_FAILED, mObserver.Next(nameof(Observer.OnConnectSeqFinished))[0]);
+            }
+            finally
+            {
+                ProgramSteps.SetAppSetting("SerialPortName", null);
+            }
+        }
+
+        [Fact]
         public void ImportSavesTheStoredResultsInTheUsersDatabase()
         {
             using (Connected("--results", "3", "--value", "1234"))
