@@ -25,6 +25,7 @@ namespace LumitesterSC.Tests
         private const int SOURCE_USER = 811;
         private const int TARGET_USER = 812;
         private const int FULL_USER = 813;
+        private const int REPEAT_USER = 814;
 
         private static void LogInLocalUser(int userSeq)
         {
@@ -214,6 +215,21 @@ namespace LumitesterSC.Tests
             Assert.Equal(good.Append(""), log[1]);
             Assert.Equal(bad.Append(RuleError("WD_NM_10", "WD_ERR_50") + "|" + RuleError("WD_NM_12", "WD_ERR_49")), log[2]);
             Assert.Empty(new MeasurementPointController().GetMeasurePointList(TARGET_USER, "Hall", null));
+        }
+
+        [Fact]
+        public async Task NameRepeatedInTheFileIsOneTagAndRefusedAsATester()
+        {
+            LogInLocalUser(REPEAT_USER);
+            string tags = WriteCsv("repeat-tags", SelectCategory(TargetCategory.Tag).CurrentImporter.ExpectedHeaders, new[] { "Noon" }, new[] { "Noon" });
+            await ImportAsync(TargetCategory.Tag, tags);
+            Assert.Single(new TagController().GetTagList());
+
+            string[] bob = { "Bob", "" };
+            string testers = WriteCsv("repeat-testers", SelectCategory(TargetCategory.Tester).CurrentImporter.ExpectedHeaders, bob, bob);
+            Assert.Equal((false, Common.GetResource("WD_ERR_53")), await ImportAsync(TargetCategory.Tester, testers));
+            Assert.Equal(bob.Append(Common.GetResource("WD_ERR_52")), ReadErrorLogs(Path.GetDirectoryName(testers))[2]);
+            Assert.DoesNotContain("Bob", new MeasurerController().GetMeasurer().Select(m => m.MeasurerName));
         }
 
         [Fact]
