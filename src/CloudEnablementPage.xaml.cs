@@ -230,17 +230,14 @@ namespace LumitesterSC
             // or rolled back instead of starting anew.
             CloudEnablementPhaseData phaseData = this.mCloudEnablementPhaseController.LoadCloudEnablementPhase();
 
-            // C#010001-093
             // 操作を無効化
             Common.SetPageEnable(this, false);
 
             if (phaseData == null)
             {
-                // C#010001-041
                 //// ユーザー情報テーブルのゲストユーザー上書き
                 userInformationController.UpdateLocalDBUserInformation(this.mUserInfo);
 
-                // C#010001-042
                 // 測定者情報テーブルの作成
                 SavedMeasurer measurerInfo = new SavedMeasurer();
                 SavedMeasurerController measurerController = new SavedMeasurerController();
@@ -248,7 +245,6 @@ namespace LumitesterSC
                 measurerInfo.UserSeq = Common.GUEST_USER;
                 measurerController.SaveMeasurer(measurerInfo);
 
-                // C#010001-043
                 //// 測定者一覧テーブルに作成した測定者情報を格納
                 // 測定者一覧の更新
                 MainPage mainPage = Common.FindAncestor<MainPage>(this);
@@ -267,7 +263,6 @@ namespace LumitesterSC
                 }
 
                 // 処理中ダイアログ（ユーザー情報登録）を表示
-                // C#010001-095
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     // 操作を無効化
@@ -278,7 +273,6 @@ namespace LumitesterSC
                     this.mProcessingWindow.ShowWindow(Common.GetResource("WD_COMM_STATE_07"));
                 }));
 
-                // C#010001-100
                 this.mCloudEnablementPhaseController.ExecuteRegisterUser(this.mUserInfo,
                     this.mProcessingWindow,
                     (UserInformation userInformation) =>
@@ -289,7 +283,6 @@ namespace LumitesterSC
                     // since later steps and the rollback identify the account by it.
                     this.mUserInfo.UserSeq = userInformation.UserSeq;
 
-                    // C#010001-103
                     this.mCloudEnablementPhaseController.UpdateToRegisteredPhase(this.mUserInfo.MailAddress,
                         this.mUserInfo.UserSeq);
 
@@ -297,7 +290,6 @@ namespace LumitesterSC
                     // back through CleanupCloudEnablement.
                     if (this.PasswordCertify() == true)
                     {
-                        // C#010001-104
                         this.mCloudEnablementPhaseController.UpdateToCertifiedPhase(this.mUserInfo.MailAddress,
                             this.mUserInfo.UserSeq,
                             this.mUserInfo.Password);
@@ -306,7 +298,6 @@ namespace LumitesterSC
                         // password.
                         this.mCloudEnablementPhaseController.UpdateUserSeq(this.mUserInfo);
 
-                        // C#010001-050
                         // ユーザー情報API送信
                         RequestApiUpdateUser();
                     }
@@ -324,7 +315,7 @@ namespace LumitesterSC
                     // 操作を有効化
                     Common.SetPageEnable(this, true);
 
-                }); // C#010001-111
+                });
             }
             else
             {
@@ -342,7 +333,7 @@ namespace LumitesterSC
             // For a different address, delete the half-registered account first, then start over.
             if (string.Equals(phaseData.MailAddress, this.textBoxMailAddress.Text))
             {
-                this.CompleteCloudEnablement(phaseData.UserSeq); // C#010001-094
+                this.CompleteCloudEnablement(phaseData.UserSeq);
                 return;
             }
 
@@ -384,7 +375,6 @@ namespace LumitesterSC
         /// </summary>
         private void RequestApiUpdateUser()
         {
-            // C#010001-096
             // 処理中ダイアログ（本登録ユーザー情報更新）を表示
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -396,16 +386,13 @@ namespace LumitesterSC
                 this.mProcessingWindow.ShowWindow(Common.GetResource("WD_COMM_STATE_08"));
             }));
 
-            // C#010001-051
             // ユーザー利用状態を有効状態（値0）に変更する
             this.mUserInfo.CloudStatus = 0;
 
-            // C#010001-112
             this.mCloudEnablementPhaseController.ExecuteUserInfoUpdate(this.mUserInfo,
                 this.mProcessingWindow,
                 () =>
             {
-                // C#010001-117
                 // 操作を有効化
                 Common.SetPageEnable(this, true);
 
@@ -414,17 +401,12 @@ namespace LumitesterSC
                 this.mCloudEnablementPhaseController.UpdateToCompletedPhase(this.mUserInfo.MailAddress,
                     this.mUserInfo.UserSeq,
                     this.mUserInfo.Password);
-                this.logout(); // C#010001-121
+                this.logout();
             },
             (String errorMessage) =>
             {
-                // C#010001-118
-                // C#010001-115
-                // C#010001-116
                 this.mController.RestoreFromTmp(this.mUserInfo.UserSeq);
 
-                // C#010001-122
-                // C#010001-123
                 Database.ChangeUser(Common.GUEST_USER);
 
                 // 操作を有効化
@@ -436,7 +418,7 @@ namespace LumitesterSC
         }
 
         /// <summary>
-        /// C#010001-121
+        /// ログアウトする
         /// </summary>
         private void logout()
         {
@@ -679,7 +661,6 @@ namespace LumitesterSC
             // that password.
             if (string.IsNullOrEmpty(phaseData.Password))
             {
-                // C#010001-113
                 // AppData配下のファイル削除
                 this.mCloudEnablementPhaseController.DeleteCloudEnablementPhaseFile();
             }
@@ -696,7 +677,6 @@ namespace LumitesterSC
         /// <param name="onPostEvent">API完了時処理</param>
         private void RequestApiDeleteUser(CloudEnablementPhaseData phaseData, Action onPostEvent = null)
         {
-            // C#010001-114
             // 処理中ダイアログ（ユーザー削除）を表示
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -720,7 +700,6 @@ namespace LumitesterSC
             // 【UIスレッド】アカウント削除API発行
             this.Dispatcher.BeginInvoke((Delegate)new Action(() =>
             {
-                // C#010001-115
                 // 【UIスレッド】アカウント削除API処理からの応答イベントを登録
                 Action<Boolean, String> onHandlerReceived = null;
                 onHandlerReceived = (handlerResult, handlerMessage) =>
@@ -741,10 +720,8 @@ namespace LumitesterSC
                     // attempt.
                     if (handlerResult)
                     {
-                        // C#010001-118
                         this.mController.DeleteTmpFolder(phaseData.UserSeq);
 
-                        // C#010001-117
                         // AppData配下のファイル削除
                         this.mCloudEnablementPhaseController.DeleteCloudEnablementPhaseFile();
 
@@ -752,13 +729,10 @@ namespace LumitesterSC
                         Database.ChangeUser(Common.GUEST_USER);
 
                         // API完了時処理が登録されていれば実行
-                        onPostEvent?.Invoke(); // C#010001-094
+                        onPostEvent?.Invoke();
                     }
                     else
                     {
-                        // C#010001-118
-                        // C#010001-119
-                        // C#010001-120
                         Common.ShowError(handlerMessage);
                     }
                 };
