@@ -23,7 +23,7 @@ namespace LumitesterSC.Tests
             Assert.True(CloudServerProcess.StartError == null, CloudServerProcess.StartError);
         }
 
-        // Job 8: the industry list for the form, registration, then the mailed password certified.
+        // The industry list for the form, registration, then the mailed password certified.
         [Fact]
         public async Task RegisteredUserIsCertifiedWithTheIssuedPassword()
         {
@@ -44,7 +44,7 @@ namespace LumitesterSC.Tests
             Assert.Equal(("Kitchen Ltd", "owner", 2), (server.Company, server.UserID, server.IndustryKbn));
         }
 
-        // Job 2: on a PC without the user's data the login fetches the profile; a wrong password
+        // On a PC without the user's data the login fetches the profile; a wrong password
         // is refused and nobody stays logged in.
         [Fact]
         public async Task LoginFetchesTheProfileAndAWrongPasswordIsRefused()
@@ -61,7 +61,7 @@ namespace LumitesterSC.Tests
             Assert.Single(new AccountController().GetAccount(SearchCondition.Equal("mail_addr", user.MailAddress)));
         }
 
-        // Jobs 10 and 13: a reissued password replaces the old one, then the user changes it
+        // A reissued password replaces the old one, then the user changes it
         // (SettingController, a WPF window, hands both to UserInformationDatabaseManager).
         [Fact]
         public async Task ReissuedPasswordLogsInAndCanBeChanged()
@@ -84,7 +84,7 @@ namespace LumitesterSC.Tests
             Assert.True((await LogIn(user.MailAddress, "chosen-1")).ok);
         }
 
-        // Job 11: the edited profile is sent, then kept locally (SettingController's two steps).
+        // The edited profile is sent, then kept locally (SettingController's two steps).
         [Fact]
         public async Task EditedProfileReachesTheServer()
         {
@@ -101,7 +101,7 @@ namespace LumitesterSC.Tests
             Assert.Equal("after", manager.GetLoginUserInformation().UserID);
         }
 
-        // Jobs 2 and 32: the login sync brings down the user's and a group member's points and
+        // The login sync brings down the user's and a group member's points and
         // results; the sync button then sends up local results, measurers, tags and test courses.
         // Points reach the server from the users' other devices: the program's point upload
         // (Icons.GetPointIconPhotoString) needs WPF.
@@ -146,7 +146,7 @@ namespace LumitesterSC.Tests
             Assert.Equal(pointId, uploaded.MeasurementPointList.Single().PointSeqNo);
         }
 
-        // Jobs 50-53: create a group, invite a user, who accepts, is listed, and leaves.
+        // Create a group, invite a user, who accepts, is listed, and leaves.
         [Fact]
         public async Task InvitedUserJoinsIsListedAndLeaves()
         {
@@ -179,7 +179,7 @@ namespace LumitesterSC.Tests
             Assert.Equal(GroupSettingController.USER_GROUP_STATUS.NOT_JOIN_WITHOUT_INVITATION, (await GroupStatus()).status);
         }
 
-        // Job 56: notices come with the notice sync; reading one takes it off the new count.
+        // Notices come with the notice sync; reading one takes it off the new count.
         [Fact]
         public async Task NoticesArriveAndAreMarkedRead()
         {
@@ -194,7 +194,7 @@ namespace LumitesterSC.Tests
             Assert.Equal(unread - 1, controller.GetNewNoticeCount());
         }
 
-        // Job 4: the server's minimum version (0.0.0.0 here) lets the login go on. The comparison
+        // The server's minimum version (0.0.0.0 here) lets the login go on. The comparison
         // in UserInformationDatabaseManager.CheckAppVersion reads typeof(App), a WPF type, so this
         // starts at the API call it makes and compares the same way.
         [Fact]
@@ -212,9 +212,10 @@ namespace LumitesterSC.Tests
             Assert.True(app.CompareTo(new Version(answer.version)) >= 0);
         }
 
-        // Job 16 as CloudEnablementPage runs it (register, certify, re-key the local data, send the
-        // profile, complete), after the guest set-up of LoginPage.CreateUserInformation: logged in
-        // with the new account, the guest's data goes up. The guest has no measurement points,
+        // Cloud enablement as CloudEnablementPage runs it (register, certify, re-key the local
+        // data, send the profile, complete), after the guest set-up of
+        // LoginPage.CreateUserInformation: logged in with the new account, the guest's data goes
+        // up. The guest has no measurement points,
         // whose upload needs WPF (see the sync test).
         [Fact]
         public async Task GuestDataBecomesTheNewCloudAccountsData()
@@ -374,8 +375,8 @@ namespace LumitesterSC.Tests
         }
 
         /// <summary>
-        /// Job 8 as the register page and the password window run it: RegistUser, then the mailed
-        /// password certified (CanLogin + UpdateUser). Leaves the new user logged in.
+        /// Registration as the register page and the password window run it: RegistUser, then the
+        /// mailed password certified (CanLogin + UpdateUser). Leaves the new user logged in.
         /// </summary>
         private static async Task<UserInformation> Register(string userId)
         {
@@ -429,14 +430,14 @@ namespace LumitesterSC.Tests
             return profile;
         }
 
-        /// <summary>Job 15: SettingController.Logout's body (that class is a WPF window).</summary>
+        /// <summary>SettingController.Logout's body (that class is a WPF window).</summary>
         private static void LogOut()
         {
             Database.ResetUser();
             AppPreferences.SaveLoginUserSeq(Common.NO_USER);
         }
 
-        /// <summary>Job 2 from a logged-out state, as the login page starts it.</summary>
+        /// <summary>The login from a logged-out state, as the login page starts it.</summary>
         private static async Task<(bool ok, string message, bool local)> LogIn(string mail, string password)
         {
             LogOut();
