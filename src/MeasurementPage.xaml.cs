@@ -141,7 +141,7 @@ namespace LumitesterSC
                 }
                 if (this.listBoxPointSet.SelectedIndex == -1)
                 {
-                    this.listBoxPointSet.SelectedIndex = 0;
+                    this.listBoxPointSet.SelectedIndex = LIST_FIRST_SELECTED;
                 }
             } 
             else

@@ -1100,8 +1100,7 @@ namespace LumitesterSC
             {
                 point.UserSeq = this.mUserSeq;
                 point.Set = this.mViewModel.SetDataSource[this.mSetSelectIndex];
-                // 0 is the value of DELETE_CHECK_OFF.
-                point.Deleteflag = 0;
+                point.Deleteflag = DELETE_CHECK_OFF;
 
                 ViewPoint viewPoint = new ViewPoint();
                 viewPoint.MeasurementPoint = point;
