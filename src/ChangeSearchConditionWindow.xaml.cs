@@ -813,7 +813,7 @@ namespace LumitesterSC
 						// 省略記号を含まない
 						if (!tagName.Equals(""))
 						{
-							tagNameList.Add((string)mDisplayTagList[base_index]);
+							tagNameList.Add(mDisplayTagList[base_index]);
 						}
 					}
 					// タグは順次整列

@@ -281,11 +281,10 @@ namespace LumitesterSC
 
         // Format 02-0D-DE-AD
         public static NSData encode(string str) {
-            String s = (String)str;
             // Text with no hyphen gives empty data, unless it is a single byte such as "0A",
             // which decode writes with no hyphen. A part that is not hex, or is above FF, throws.
-            if (s.Contains("-") || s.Length == 2) {
-                String[] didList = s.Split(new Char[] { '-' });
+            if (str.Contains("-") || str.Length == 2) {
+                String[] didList = str.Split(new Char[] { '-' });
                 byte[] barray = new byte[didList.Length];
                 for (int i = 0; i < didList.Length; i++) {
                     barray[i] = Convert.ToByte(didList[i], 16);
