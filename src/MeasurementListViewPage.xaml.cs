@@ -650,14 +650,30 @@ namespace LumitesterSC
             // 表示データの取得
             Task.Factory.StartNew(() =>
             {
-                // 画面に表示している測定点のリスト
-                mDisplayMeasurePointList.Clear();
-                // The filtered list comes from a separate query by result and set, not from
-                // filtering the current list, so a previously chosen sort order is replaced by
-                // what this query returns.
-                mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(mLoginUserSeq, result, mPointSet);
-                // バーチャルリストビューにデータバインド
-                DisplayData();
+                try
+                {
+                    // 画面に表示している測定点のリスト
+                    mDisplayMeasurePointList.Clear();
+                    // The filtered list comes from a separate query by result and set, not from
+                    // filtering the current list, so a previously chosen sort order is replaced by
+                    // what this query returns.
+                    mDisplayMeasurePointList = mPointController.GetPointListForMeasurementTop(mLoginUserSeq, result, mPointSet);
+                    // バーチャルリストビューにデータバインド
+                    DisplayData();
+                }
+                catch (Exception ex)
+                {
+                    Common.Log(ex.ToString());
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (mProcessingWindow != null)
+                        {
+                            Common.SetPageEnable(this, true);
+                            mProcessingWindow.Close();
+                            mProcessingWindow = null;
+                        }
+                    }));
+                }
             });
         }
 
@@ -825,12 +841,15 @@ namespace LumitesterSC
             MeasurementPage measurementPage = Common.FindAncestor<MeasurementPage>(this);
             if (measurementPage != null)
             {
-                measurementPage.frameMainPage.ContentRendered += (s, a) =>
-                {
-                    listViewMeasurement.SelectedIndex = LIST_FIRST_SELECTED;
-                };
+                measurementPage.frameMainPage.ContentRendered -= FrameMainPage_ContentRendered;
+                measurementPage.frameMainPage.ContentRendered += FrameMainPage_ContentRendered;
 
             }
+        }
+
+        private void FrameMainPage_ContentRendered(object sender, EventArgs e)
+        {
+            listViewMeasurement.SelectedIndex = LIST_FIRST_SELECTED;
         }
 
         /// <summary>
