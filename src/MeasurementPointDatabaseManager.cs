@@ -45,7 +45,7 @@ namespace LumitesterSC
             if (UtilDate.IsInitialDateTime(lastUpdate.ServerSynchronizeDate) == false)
             {
                 searchCondition = SearchCondition.JoinWithAndCondition(new List<string>{
-                SearchCondition.Equal("user_seq", userSeq),
+                searchCondition,
                 SearchCondition.GreaterThanDate("upd_date", lastUpdate.ServerSynchronizeDate)
                 });
             }

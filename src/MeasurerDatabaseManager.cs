@@ -388,8 +388,7 @@ namespace LumitesterSC
         public List<Measurer> GetMeasurer(int userSeq)
         {
             List<Measurer> result = new List<Measurer>();
-            result = mMeasurerDB.GetDBMeasurer(null, null);
-            result = result.Where(m => m.UserSeq == userSeq).ToList();
+            result = mMeasurerDB.GetDBMeasurer(SearchCondition.Equal("user_seq", userSeq), null);
             return result;
         }
 
