@@ -1934,7 +1934,7 @@ namespace LumitesterSC
                                 errorMessage = returnCode;
                                 Common.AddLog("JSON変換失敗", errorMessage);
 
-                                OnResponseReceived(status, null, null, null, errorMessage);
+                                OnTestCourseListResponseReceived(status, null, null, null, errorMessage);
                                 return;
                             }
                         }

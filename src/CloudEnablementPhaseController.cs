@@ -164,7 +164,12 @@ namespace LumitesterSC
             datas.ForEach((m) => m.UserSeq = userInformation.UserSeq);
             mDataController.SaveMeasurementData(datas);
 
-            courses.ForEach((m) => m.UserSeqNo = userInformation.UserSeq);
+            courses.ForEach((m) =>
+            {
+                m.UserSeqNo = userInformation.UserSeq;
+                // The plans save their points again, so those carry the new user too.
+                m.MeasurementPointList.ForEach((p) => p.Point.UserSeq = userInformation.UserSeq);
+            });
             mTestCourseController.updateTestCourseList(courses);
 
             tags.ForEach((m) => m.UserSeq = userInformation.UserSeq);
@@ -210,11 +215,11 @@ namespace LumitesterSC
                 recentlyFirstSyncTime, 
                 "");
 
-            // 最終更新情報を新規ユーザで登録し直す
+            // テストコース最終更新情報を新規ユーザで登録し直す
             mLastUpdateDBManager.SaveLastUpdate(
                 userInformation.UserSeq,
                 userInformation.UserSeq, 
-                mLastUpdateDBManager.SERVER_TABLE_MEASUREMENT_POINT,
+                mLastUpdateDBManager.SERVER_TABLE_TEST_COURSE,
                 recentlyFirstSyncTime, 
                 "");
 

@@ -58,13 +58,13 @@ namespace LumitesterSC
             Common.Log("[IN] uploadLocalData");
             //ローカルDBの同期済み日時
 
-            string searchCondition = null;
-            // lastUpdate must not be null here. While the sync date is still the initial value, no
-            // condition is passed and every local row is read.
+            string searchCondition = SearchCondition.Equal("user_seq", userSeq);
+            // lastUpdate must not be null here. While the sync date is still the initial value, only
+            // the user condition is passed and every row of the user is read.
             if (!UtilDate.IsInitialDateTime(lastUpdate.ServerSynchronizeDate))
             {
                 List<string> tmpSearchConditionList = new List<string>();
-                tmpSearchConditionList.Add(SearchCondition.Equal("user_seq", userSeq));
+                tmpSearchConditionList.Add(searchCondition);
                 tmpSearchConditionList.Add(SearchCondition.GreaterThanDate("upd_date", lastUpdate.ServerSynchronizeDate));
                 searchCondition = SearchCondition.JoinWithAndCondition(tmpSearchConditionList);
             }

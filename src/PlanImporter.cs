@@ -268,6 +268,7 @@ namespace LumitesterSC
                     // stored row and server IDs. A miss becomes a new point queued for saving.
                     var where = SearchCondition.JoinWithAndCondition(new List<string>()
                     {
+                        SearchCondition.Equal("user_seq", UserSeq),
                         SearchCondition.Equal("measure_set", row.SetName),
                         SearchCondition.Equal("measure_point", row.PointName),
                         SearchCondition.Equal("del_flg", 0)
@@ -411,6 +412,7 @@ namespace LumitesterSC
                             MeasurementPoint measurementPoint = point.Point;
                             var where = SearchCondition.JoinWithAndCondition(new List<string>()
                             {
+                                SearchCondition.Equal("user_seq", UserSeq),
                                 SearchCondition.Equal("measure_set", measurementPoint.Set),
                                 SearchCondition.Equal("measure_point", measurementPoint.Point),
                                 SearchCondition.Equal("del_flg", 0)

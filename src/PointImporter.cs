@@ -148,6 +148,7 @@ namespace LumitesterSC
                 {
                     point.RowID = existingPointDict[key].RowID;
                     point.Photo = existingPointDict[key].Photo;
+                    point.ServerID = existingPointDict[key].ServerID;
                 }
                 else
                 {

@@ -200,7 +200,7 @@ namespace LumitesterSC
             var sortDescriptor = SortDescriptor.JoinWithOrderCondition("upd_date", true);
 
             // Replaces any list left from an earlier upload. If the new list is empty, SendProcess
-            // sends nothing and OnUploadLocalDataFinished is not raised.
+            // sends nothing and reports success.
             mSendDataList = GetTestCourseList(sortDescriptor, searchCondiion);
             SendProcess(userInformation);
         }
@@ -640,6 +640,7 @@ namespace LumitesterSC
 
                 return;
             }
+            OnUploadLocalDataFinished(true, "");
         }
 
 

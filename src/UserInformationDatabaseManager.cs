@@ -1309,7 +1309,7 @@ namespace LumitesterSC
         public void CheckAppVersion(int userSeq, string password)
         {
             // This method is not async. CheckAppVersionApi is started without awaiting, and the
-            // result arrives only through OnCheckAppVersion. A non-success status raises nothing.
+            // result arrives only through OnCheckAppVersion.
             Action<int, string, string> handler = null;
             handler = (int status, string apiErrorCode, string appVersion) =>
             {
@@ -1337,7 +1337,8 @@ namespace LumitesterSC
                 }
                 else 
                 {
-                    return;
+                    // No newer version was reported, so the login goes on.
+                    OnCheckAppVersion(true);
                 }
             };
             this.mApiManager.OnCheckAppVersion += handler;

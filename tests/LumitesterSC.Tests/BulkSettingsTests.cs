@@ -133,6 +133,16 @@ namespace LumitesterSC.Tests
 
             MeasurementPoint point = Assert.Single(new MeasurementPointController().GetMeasurePointList(TARGET_USER, "Kitchen", "Knife, big"));
             Assert.Equal((200f, 400f, "Knife"), (point.RefValue1, point.RefValue2, point.DisplayName));
+
+            // Imported again, a point numbered by the server keeps its number and so its plan.
+            point.ServerID = 5001;
+            new MeasurementPointDatabaseManager().UpdateMeasurementPoint(point);
+            var plan = new TestCourse { Name = "Knives", DisplayName = "Knives", UserSeqNo = TARGET_USER, AdminFlag = 1, MeasurerSeqNo = TARGET_USER };
+            plan.MeasurementPointList.Add(new TestCoursePoint { Point = point, PointSeqNo = point.ServerID, PointRowId = point.RowID });
+            Assert.Equal("", new TestCourseController().updateTestCourseList(new List<TestCourse> { plan }));
+            await ImportAsync(TargetCategory.Point, file);
+            Assert.Equal(5001, new MeasurementPointController().GetMeasurePointList(TARGET_USER, "Kitchen", "Knife, big").Single().ServerID);
+            Assert.Single(new TestCourseController().GetTestCourseListAll().Single(c => c.Name == "Knives").MeasurementPointList);
         }
 
         [Fact]
@@ -163,6 +173,8 @@ namespace LumitesterSC.Tests
             ClearRegisterColumn(file);
 
             LogInLocalUser(TARGET_USER);
+            // A group member's point of the same set and name, as the sync stores it.
+            new MeasurementPointDatabaseManager().AddMeasurementPoint(new MeasurementPoint { UserSeq = SOURCE_USER, Set = "Sink", Point = "Tap", RefValue1 = 100, RefValue2 = 300, DisplayName = "Tap" });
             await ImportAsync(TargetCategory.Plan, file);
             Assert.Single(new MeasurementPointController().GetMeasurePointList(TARGET_USER, "Sink", "Tap"));
 

@@ -215,8 +215,8 @@ namespace LumitesterSC.Tests
         // Cloud enablement as CloudEnablementPage runs it (register, certify, re-key the local
         // data, send the profile, complete), after the guest set-up of
         // LoginPage.CreateUserInformation: logged in with the new account, the guest's data goes
-        // up. The guest has no measurement points,
-        // whose upload needs WPF (see the sync test).
+        // up, its plan among it. The guest's measurement point is marked as sent: its upload
+        // needs WPF (see the sync test).
         [Fact]
         public async Task GuestDataBecomesTheNewCloudAccountsData()
         {
@@ -234,6 +234,10 @@ namespace LumitesterSC.Tests
             team.Add(new Measurer { UserSeq = Common.GUEST_USER, MeasurerName = "Ann", MeasurerIcon = "ic_nurse.png" });
             Assert.True(measurers.SaveMeasurer(team));
             AddResult(controller.GetGuestUserInformation(), new MeasurementPoint { Set = "Ward", Point = "Bed rail" }, 77);
+            MeasurementPoint rail = new MeasurementPointDatabaseManager().AddMeasurementPoint(new MeasurementPoint { UserSeq = Common.GUEST_USER, Set = "Ward", Point = "Bed rail", DisplayName = "Rail" });
+            var rounds = new TestCourse { Name = "Rounds", DisplayName = "ROUNDS", UserSeqNo = Common.GUEST_USER, AdminFlag = 1, MeasurerSeqNo = Common.GUEST_USER };
+            rounds.MeasurementPointList.Add(new TestCoursePoint { Point = rail, PointRowId = rail.RowID });
+            Assert.Equal("", new TestCourseController().updateTestCourseList(new List<TestCourse> { rounds }));
 
             UserInformation user = controller.GetLoginUserInformation();
             (user.MailAddress, user.Company, user.Department, user.IndustryKbn, user.CloudEnabledFlg) = (NewMail(), "Kitchen Ltd", "Hygiene", 2, 1);
@@ -252,6 +256,8 @@ namespace LumitesterSC.Tests
             Assert.Equal((true, ""), await Outcome(h => controller.OnResponseReceived += h, () => controller.NewUserPasswordCertifyEnableCloud(user)));
             phases.UpdateToCertifiedPhase(user.MailAddress, user.UserSeq, user.Password);
             phases.UpdateUserSeq(user);
+            var lastUpdates = new LastUpdateDatabaseManager();
+            lastUpdates.SaveLastUpdate(user.UserSeq, user.UserSeq, lastUpdates.SERVER_TABLE_MEASUREMENT_POINT, "", UtilDate.GetGregorianUtcNowString());
             user.CloudStatus = 0;
             Assert.Equal((true, ""), await Outcome(h => controller.OnResponseReceived += h, () => controller.UpdateUserInformationCloudEnable(user)));
             phases.UpdateToCompletedPhase(user.MailAddress, user.UserSeq, user.Password);
@@ -262,6 +268,8 @@ namespace LumitesterSC.Tests
             Measurer ann = new MeasurerController().GetMeasurerAll().Single(m => m.MeasurerName == "Ann");
             MeasurementData result = Results(user.UserSeq).Single();
             Assert.True(ann.ServerID > 0 && result.ServerID > 0);
+            Assert.True(new TestCourseController().GetTestCourseListAll().Single().TestCourseSeqNo > 0);
+            Assert.Equal(rail.RowID, new MeasurementPointController().GetMeasurementPointListAll(user.UserSeq).Single().RowID);
             Assert.Equal(("guest", "Kitchen Ltd"), ((await ServerProfile(user)).UserID, (await ServerProfile(user)).Company));
         }
 
