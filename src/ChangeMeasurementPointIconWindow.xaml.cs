@@ -215,41 +215,53 @@ namespace LumitesterSC
             // 編集以外の場合
             else
             {
-                // 回転寿司の場合
-                if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 6)
-                {
-                    // Industry items are 6th to 3rd from the end. Choosing "no image" or a
-                    // standard point resets mBusinessType to -1.
-                    mBusinessType = 1;
-                }
-                // 住まいづくりの場合
-                else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 5)
-                {
-                    mBusinessType = 2;
-                }
-                // 自動車の場合
-                else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 4)
-                {
-                    mBusinessType = 3;
-                }
-                // 飲み薬の場合
-                else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 3)
-                {
-                    mBusinessType = 4;
-                }
+                SetBusinessType();
                 // 最後の画像アイコンの場合
-                else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
+                if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
                 {
-                    // 0 marks an own image, so OK takes the single-point path.
-                    mBusinessType = 0;
                     ReadLocalImage(oldSelectedIndex);
-                }
-                else
-                {
-                    mBusinessType = -1;
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Sets mBusinessType from the chosen item, however it was chosen.
+        /// </summary>
+        private void SetBusinessType()
+        {
+            // 回転寿司の場合
+            if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 6)
+            {
+                // Industry items are 6th to 3rd from the end. Choosing "no image" or a
+                // standard point resets mBusinessType to -1.
+                mBusinessType = 1;
+            }
+            // 住まいづくりの場合
+            else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 5)
+            {
+                mBusinessType = 2;
+            }
+            // 自動車の場合
+            else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 4)
+            {
+                mBusinessType = 3;
+            }
+            // 飲み薬の場合
+            else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 3)
+            {
+                mBusinessType = 4;
+            }
+            // 最後の画像アイコンの場合
+            else if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
+            {
+                // 0 marks an own image, so OK takes the single-point path.
+                mBusinessType = 0;
+            }
+            else
+            {
+                mBusinessType = -1;
+            }
         }
 
         /// <summary>
@@ -265,8 +277,9 @@ namespace LumitesterSC
             {
                 var oldSelectedIndex = mSelectedIndex;
                 // Only the last item ("pick image") needs work here. Other radio buttons just
-                // update the index.
+                // update the index and the type.
                 mSelectedIndex = (int)radioButton.Tag;
+                SetBusinessType();
 
                 // Imagetypeアイコン以外の場合
                 if (mSelectedIndex != listBoxMeasurementPointIcon.Items.Count - 1)
@@ -609,6 +622,7 @@ namespace LumitesterSC
                 {
                     // Cancel puts the selection back on the item chosen before.
                     mSelectedIndex = oldSelectedIndex;
+                    SetBusinessType();
                     listBoxMeasurementPointIcon.SelectedIndex = oldSelectedIndex;
                 }
             }

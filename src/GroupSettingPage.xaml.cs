@@ -963,6 +963,7 @@ namespace LumitesterSC
                     {
                         //Display error dialog
                         Common.ShowError(Common.GetResource("WD_ERR_28"));
+                        SetDisplayEnable(true);
                     }
                     else
                     {
@@ -972,11 +973,12 @@ namespace LumitesterSC
                             //Confirm the network connection status.
                             if (!UtilNetwork.IsNetworkConnected())
                             {
-                                // When offline, the text goes back to the locally stored name and
-                                // nothing is sent.
+                                // When offline, the text goes back to the locally stored name,
+                                // nothing is sent and the controls are enabled again.
                                 Common.ShowError(Common.GetResource("WD_ERR_05"));
                                 textBoxGroupName.Text = userInformation.GroupName;
                                 mGroupName = userInformation.GroupName;
+                                SetDisplayEnable(true);
                                 return;
                             }
 

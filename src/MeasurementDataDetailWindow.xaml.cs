@@ -232,8 +232,10 @@ namespace LumitesterSC
             }
             else
             {
-                // Hidden, not Collapsed, so the remeasure checkbox keeps its place in the row.
+                // Hidden, not Collapsed, so the remeasure checkbox keeps its place in the row. It
+                // still holds the record's delete flag, which the save writes back.
                 checkBoxTrashBox.Visibility = Visibility.Hidden;
+                checkBoxTrashBox.IsChecked = mData.DeleteFlg == DELETE_CHECK_ON;
             }
 
             // 2段で省略して表示

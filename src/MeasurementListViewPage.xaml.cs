@@ -133,6 +133,8 @@ namespace LumitesterSC
         /// <param name="e"></param>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            // Detached first: the page loads again after each refresh, and attaches it again below.
+            comboBoxSelectItem.SelectionChanged -= new SelectionChangedEventHandler(comboBoxSelectItem_SelectionChanged);
             comboBoxSelectItem.SelectedIndex = 0;
             // The DataContext must be in place before DisplayData fills DataSource so the
             // ItemsSource binding picks up the rows.

@@ -413,6 +413,11 @@ namespace LumitesterSC
         {
             this.Dispatcher.Invoke(delegate
             {
+                //プロセッシングウインドウを閉じる
+                if (mProcessingWindow != null)
+                {
+                    mProcessingWindow.CloseWindow();
+                }
                 // Input is enabled before the error box so the page is usable afterwards.
                 this.IsEnabled = true;
                 Common.ShowError(Common.GetResource("WD_COMM_STATE_05", null), "");
@@ -459,7 +464,11 @@ namespace LumitesterSC
                 {
                     //データベースとの同期中にエラーが発生しました。
                     Common.ShowError(errorMessage, null);
-                    return;
+                    // A requested reload still shows the local list.
+                    if (!mIsPageLoaded)
+                    {
+                        return;
+                    }
                 }
 
                 //ページ最初の場合

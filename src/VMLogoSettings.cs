@@ -78,7 +78,7 @@ namespace LumitesterSC
             set
             {
                 mUserSeq = value;
-                NotifyPropertyChanged(nameof(mUserSeq));
+                NotifyPropertyChanged(nameof(UserSeq));
             }
         }
 
@@ -152,6 +152,8 @@ namespace LumitesterSC
 
             // A null image counts as failure and blocks RegisterPreviewImage.
             _loadAndResizeResult = PreviewImage != null;
+            // The newly chosen image is not registered yet.
+            _isSavePreviewImage = false;
 
             return _loadAndResizeResult;
         }

@@ -31,6 +31,7 @@ namespace LumitesterSC
 
         private const int ADMIN_FLAG_ON = 1;
         private const int ADMIN_FLAG_OFF = 0;
+        private const int RESULT_SUCCESS = 0;
 
         public SyncingWindow()
         {
@@ -264,6 +265,14 @@ namespace LumitesterSC
                 // Example: a count of 25 sets Maximum to 25, and each received record moves the
                 // bar by one.
                 mPastCount = pastDataCount;
+                // A failed count request ends the transfer as a receive error does.
+                if (result != RESULT_SUCCESS)
+                {
+                    mSettingController.ResetDelegate();
+                    Common.ShowInformation(Common.GetResource("WD_ERR_27", null), "");
+                    this.Close();
+                    return;
+                }
                 // With nothing to receive the window closes, and Window_Closed shows no measurer
                 // prompt because the list is empty.
                 if (pastDataCount == 0)
