@@ -203,24 +203,12 @@ namespace LumitesterSC
             // Tag carries the item's position, set as Index in DisplayPointIcon.
             mSelectedIndex = (int)image.Tag;
 
-            // 編集の場合
-            if (IsEdit)
+            // The type is read only when adding points, so setting it while editing is harmless.
+            SetBusinessType();
+            // ImagePointアイコンの場合
+            if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
             {
-                // ImagePointアイコンの場合
-                if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
-                {
-                    ReadLocalImage(oldSelectedIndex);
-                }
-            }
-            // 編集以外の場合
-            else
-            {
-                SetBusinessType();
-                // 最後の画像アイコンの場合
-                if (mSelectedIndex == listBoxMeasurementPointIcon.Items.Count - 1)
-                {
-                    ReadLocalImage(oldSelectedIndex);
-                }
+                ReadLocalImage(oldSelectedIndex);
             }
 
         }
