@@ -1424,7 +1424,7 @@ namespace LumitesterSC
                 
                 if ((measurementData.StateFlag2 & 4) != 0)
                 {
-                    dataBuilder.Append(measurementData.CourseName).Append(delimiter);
+                    dataBuilder.Append(Common.EncodeCsvString(measurementData.CourseName)).Append(delimiter);
                 }
                 else
                 {

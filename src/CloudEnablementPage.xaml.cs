@@ -43,6 +43,11 @@ namespace LumitesterSC
         private List<Industry> mIndustryList;
 
         /// <summary>
+        /// The department text that the user ID field last took over
+        /// </summary>
+        private string mDepartmentShownAsUserID = "";
+
+        /// <summary>
         /// クラウド有効化フェーズコントローラー
         /// </summary>
         private CloudEnablementPhaseController mCloudEnablementPhaseController;
@@ -783,9 +788,12 @@ namespace LumitesterSC
         /// <param name="e">イベントデータ</param>
         private void textBoxDepartment_TextChanged(Object sender, TextChangedEventArgs e)
         {
-            // The user ID mirrors the department text, so typing a department overwrites any user
-            // ID entered earlier.
-            this.textBoxUserID.Text = this.textBoxDepartment.Text;
+            // The user ID field follows the department until the user types an ID of their own.
+            if (this.textBoxUserID.Text == this.mDepartmentShownAsUserID)
+            {
+                this.textBoxUserID.Text = this.textBoxDepartment.Text;
+            }
+            this.mDepartmentShownAsUserID = this.textBoxDepartment.Text;
         }
     }
 }

@@ -205,7 +205,7 @@ namespace LumitesterSC
             foreach (var record in records)
             {
                 IDictionary<string, object> row = (IDictionary<string, object>)record;
-                string registDiv = (row[ExpectedHeaders[ExpectedHeaders.Length - 1]]).ToString() ?? "";
+                string registDiv = (row[ExpectedHeaders[ExpectedHeaders.Length - 1]])?.ToString() ?? "";
 
                 if (!registDiv.Equals(REGISTER_FLAG))
                 {
@@ -340,12 +340,12 @@ namespace LumitesterSC
             }
 
             // プランの登録上限チェック
-            if (mAddPlanList.Select(r => r.Name).Distinct().Count() + 
+            if (mAddPlanList.Where(r => r.RowId == 0).Select(r => r.Name).Distinct().Count() + 
                 planList.Where(x => x.DeleteFlag == 0).GroupBy(x => x.Name).ToList().Count() 
                 > 100)
             {
-                // At most 100 plans. The count is distinct imported plan names plus distinct
-                // stored non-deleted plan names.
+                // At most 100 plans. The count is distinct names of the new imported plans plus
+                // distinct stored non-deleted plan names.
                 message = Common.GetResource("WD_ERR_46");
                 return (result, message);
             }

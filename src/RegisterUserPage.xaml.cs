@@ -41,6 +41,9 @@ namespace LumitesterSC
         /// <summary>業種リスト</summary>
         private List<Industry> mIndustryList;
 
+        /// <summary>The department text that the user ID field last took over</summary>
+        private string mDepartmentShownAsUserID = "";
+
         /// <summary>業種未選択のインデックス番号</summary>
         private const int INDUSTRY_NOT_SELECTED = 0;
 
@@ -678,9 +681,12 @@ namespace LumitesterSC
 
         private void textBoxDepartment_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Every change to the department overwrites the user ID field, including any ID the
-            // user typed by hand.
-            textBoxUserID.Text = textBoxDepartment.Text;
+            // The user ID field follows the department until the user types an ID of their own.
+            if (textBoxUserID.Text == mDepartmentShownAsUserID)
+            {
+                textBoxUserID.Text = textBoxDepartment.Text;
+            }
+            mDepartmentShownAsUserID = textBoxDepartment.Text;
         }
 
         /// <summary>ボタンの表示内容を更新する</summary>

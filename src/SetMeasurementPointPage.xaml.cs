@@ -265,13 +265,13 @@ namespace LumitesterSC
                 }
 
                 // 変更後の測定セット名が既に存在する場合、削除済みの測定点をDBに保存する。
-                if (this.mDisplayAllPointList.Keys.Contains(this.newSetName))
+                if (this.newSetName != this.currentSetName && this.mDisplayAllPointList.Keys.Contains(this.newSetName))
                 {
-                    // Reaching this point with the new name already a key means either the name is
-                    // unchanged or it belongs to a set removed by DeletePointSet, whose key stays
-                    // in the dictionary. Every DTO first takes its row's edited values, and only
-                    // deleted-flagged points are saved.
-                    foreach (var pointList in mDisplayAllPointList.Values)
+                    // A changed name that is already a key belongs to a set removed by
+                    // DeletePointSet, whose key stays in the dictionary until RenameKey below
+                    // overwrites it. That set's stored points flagged deleted are saved first;
+                    // every DTO there takes its row's edited values.
+                    foreach (var pointList in mDisplayAllPointList.Where(x => x.Key == this.newSetName).Select(x => x.Value))
                     {
                         List<MeasurementPoint> measurePointList = new List<MeasurementPoint>();
                         List<string> pointNameList = new List<string>();
@@ -280,7 +280,7 @@ namespace LumitesterSC
                             point.MeasurementPoint.Point = point.Point;
                             point.MeasurementPoint.RefValue1 = point.RefValue1;
                             point.MeasurementPoint.RefValue2 = point.RefValue2;
-                            if (point.MeasurementPoint.Deleteflag == DELETE_CHECK_ON)
+                            if (point.MeasurementPoint.Deleteflag == DELETE_CHECK_ON && point.MeasurementPoint.RowID != 0)
                             {
                                     measurePointList.Add(point.MeasurementPoint);
                                     pointNameList.Add(point.Point);

@@ -153,16 +153,10 @@ namespace LumitesterSC
                 return mResult;
             }
 
-            // A null image is stored but raises no notice, so a bound view keeps the previous
-            // judgement image until something else makes it read Result again. Any non-null value
-            // always notifies.
             set
             {
                 mResult = value;
-                if (mResult != null)
-                {
-                    NotifyPropertyChanged("Result");
-                }
+                NotifyPropertyChanged("Result");
             }
         }
         /// <summary>

@@ -26,6 +26,7 @@ namespace LumitesterSC.Tests
         private const int TARGET_USER = 812;
         private const int FULL_USER = 813;
         private const int REPEAT_USER = 814;
+        private const int PLAN_LIMIT_USER = 815;
 
         private static void LogInLocalUser(int userSeq)
         {
@@ -259,6 +260,32 @@ namespace LumitesterSC.Tests
 
             Assert.Equal((false, Common.GetResource("WD_ERR_46")), await ImportAsync(TargetCategory.Plan, file));
             Assert.Empty(new MeasurementPointController().GetMeasurePointList(FULL_USER, "Yard", null));
+        }
+
+        [Fact]
+        public async Task PointsImportedIntoAStoredPlanAtThePlanLimitFollowItsPoints()
+        {
+            LogInLocalUser(PLAN_LIMIT_USER);
+            MeasurementPoint gate = new MeasurementPointDatabaseManager().AddMeasurementPoint(new MeasurementPoint { UserSeq = PLAN_LIMIT_USER, Set = "Yard", Point = "Gate", RefValue1 = 100, RefValue2 = 300, DisplayName = "Gate" });
+            var plans = new List<TestCourse>();
+            for (int i = 0; i < 100; i++)
+            {
+                plans.Add(new TestCourse { Name = "Plan" + i, DisplayName = "Plan" + i, UserSeqNo = PLAN_LIMIT_USER, AdminFlag = 1, MeasurerSeqNo = PLAN_LIMIT_USER });
+                plans[i].MeasurementPointList.Add(new TestCoursePoint { Point = gate, PointRowId = gate.RowID });
+            }
+            Assert.Equal("", new TestCourseController().updateTestCourseList(plans));
+
+            string file = WriteCsv("plan-order", SelectCategory(TargetCategory.Plan).CurrentImporter.ExpectedHeaders,
+                new[] { "Plan0", "Plan0", "Yard", "Shed", "100", "300", "Shed", "" },
+                new[] { "Plan0", "Plan0", "Yard", "Barn", "100", "300", "Barn", "" });
+            var importer = (PlanImporter)SelectCategory(TargetCategory.Plan).CurrentImporter;
+            Assert.Equal((false, Common.GetResource("WD_ERR_18")), await CsvFileProcessor.ExecuteImportProcess(file, importer));
+            // A cloud user's point sync succeeds, and that stores the plans.
+            importer.OnDatabaseSynchronizeFinished(true, "");
+
+            TestCourse stored = new TestCourseController().GetTestCourseListAll().Single(p => p.Name == "Plan0");
+            Assert.Equal(new[] { "Gate", "Shed", "Barn" }, stored.MeasurementPointList.Select(p => p.Point.Point));
+            Assert.Equal(new[] { 0, 1, 2 }, stored.MeasurementPointList.Select(p => p.Index));
         }
     }
 }
